@@ -1,0 +1,7 @@
+using BaseRazorClassLibrary.Shared;
+
+namespace Spa.Pages;
+public partial class PageNotFound 
+{
+
+}

@@ -1,0 +1,10 @@
+namespace Spa.Models
+{
+    public class AuditLogArray : AuditLogObject
+    {
+        public AuditLogArray()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Spa.Models
+{
+    public abstract class AuditLogChange
+    {
+        public string Name { get; set; } = default!;
+    }
+}

@@ -1,0 +1,6 @@
+using Microsoft.AspNetCore.Authorization;
+
+namespace Spa.Policies.Requirements
+{
+    public class ClaimsTokenRequirement : IAuthorizationRequirement { }
+}

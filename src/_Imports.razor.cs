@@ -1,0 +1,7 @@
+using Microsoft.AspNetCore.Components;
+
+namespace Spa;
+
+public class _Imports : ComponentBase
+{
+}
