@@ -23,7 +23,7 @@ namespace Spa.MessageHandlers
 
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
-            AccessToken token = await _tokenProvider.RequestAccessToken(new AccessTokenRequestOptions
+            AccessTokenResult token = await _tokenProvider.RequestAccessToken(new AccessTokenRequestOptions
             {
                 Scopes = new[] { _configuration["ApiAccessScope"] }
             });

@@ -1,0 +1,9 @@
+namespace BaseRazorClassLibrary.Enums;
+
+public enum LogEventLevel
+{
+    Information,
+    Error,
+    Critical,
+    Fatal
+}

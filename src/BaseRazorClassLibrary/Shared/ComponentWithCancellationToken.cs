@@ -1,0 +1,23 @@
+using Microsoft.AspNetCore.Components;
+
+namespace BaseRazorClassLibrary.Shared;
+
+/// <summary>
+/// A component whose pending requests are cancelled when it is disposed.
+/// </summary>
+public abstract class ComponentWithCancellationToken : ComponentBase, IDisposable
+{
+    private readonly CancellationTokenSource _cancellationTokenSource = new();
+
+    protected CancellationToken ComponentCancellationToken => _cancellationTokenSource.Token;
+
+    public virtual void Dispose()
+    {
+        if (!_cancellationTokenSource.IsCancellationRequested)
+        {
+            _cancellationTokenSource.Cancel();
+        }
+        _cancellationTokenSource.Dispose();
+        GC.SuppressFinalize(this);
+    }
+}
