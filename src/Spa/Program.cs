@@ -40,5 +40,7 @@ public partial class Program
         services.AddScoped<ITelemetryService, TelemetryService>();
         services.AddSingleton<IHttpErrorDisplayService, HttpErrorDisplayService>();
         services.AddScoped<IPortalAdministrationService, PortalAdministrationService>();
+        services.AddScoped<IDashboardService, DashboardService>();
+        services.AddScoped<IAlertsService, AlertsService>();
     }
 }

@@ -39,5 +39,6 @@ var secured = app.MapGroup("/v1").RequireBearer();
 open.MapPortalAdministration(secured);
 secured.MapUsers();
 secured.MapTelemetry();
+secured.MapDashboard();
 
 app.Run();
