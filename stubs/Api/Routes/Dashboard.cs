@@ -54,11 +54,12 @@ public static class Dashboard
     public static List<JsonObject> CustomersInContext(Store store, JsonObject user)
     {
         var contextId = Store.Str(user, "contextId");
+        var customers = store.List("customers").Where(c => (bool?)Store.Prop(c, "isDeleted") != true);
         return Store.Str(user, "role") switch
         {
-            "CSP" => store.List("customers").Where(c => (bool?)Store.Prop(c, "isDeleted") != true).ToList(),
-            "Reseller" => store.List("customers").Where(c => (bool?)Store.Prop(c, "isDeleted") != true && Store.Str(c, "resellerId") == contextId).ToList(),
-            _ => store.List("customers").Where(c => Store.Str(c, "id") == contextId).ToList(),
+            "CSP" => customers.ToList(),
+            "Reseller" => customers.Where(c => Store.Str(c, "resellerId") == contextId).ToList(),
+            _ => customers.Where(c => Store.Str(c, "id") == contextId).ToList(),
         };
     }
 
