@@ -1,4 +1,8 @@
 using BaseRazorClassLibrary.Services;
+using BaseRazorClassLibrary.Services.Connectors;
+using Generic.RazorClassLibrary.Services;
+using Generic.RazorClassLibrary.Services.Contracts;
+using Microsoft.RazorClassLibrary.Services;
 using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Web;
@@ -42,5 +46,30 @@ public partial class Program
         services.AddScoped<IPortalAdministrationService, PortalAdministrationService>();
         services.AddScoped<IDashboardService, DashboardService>();
         services.AddScoped<IAlertsService, AlertsService>();
+        services.AddScoped<IDateTimeService, DateTimeService>();
+        services.AddScoped<ICustomersService, CustomersService>();
+        services.AddScoped<IResellersService, ResellersService>();
+        services.AddScoped<IUsersService, UsersService>();
+        services.AddScoped<IProvidersService, ProvidersService>();
+        services.AddScoped<IProviderInstancesService, ProviderInstancesService>();
+        services.AddScoped<IValidationsService, ValidationsService>();
+        services.AddScoped<IAuditLogsService, AuditLogsService>();
+        services.AddScoped<ISubscriptionsService, SubscriptionsService>();
+        services.AddScoped<IOrdersService, OrdersService>();
+        services.AddScoped<IOffersService, OffersService>();
+        services.AddScoped<IOfferPriceService, OfferPriceService>();
+        services.AddScoped<IGenericOffersService, GenericOffersService>();
+        services.AddScoped<IMicrosoftCustomersService, MicrosoftCustomersService>();
+        services.AddScoped<IMicrosoftSubscriptionsService, MicrosoftSubscriptionsService>();
+        services.AddScoped<IInvoicesService, InvoicesService>();
+        services.AddScoped<IReportsService, ReportsService>();
+        services.AddScoped<ITermsConditionsService, TermsConditionsService>();
+        services.AddScoped<IEmailDigestService, EmailDigestService>();
+        services.AddScoped<IApiAccessesService, ApiAccessesService>();
+        services.AddScoped<IConnectorsService, ConnectorsService>();
+        services.AddScoped<IConnectorConnectionsService, ConnectorConnectionsService>();
+        services.AddScoped<IConnectionCustomerService, ConnectionCustomerService>();
+        services.AddScoped<IConnectionOfferService, ConnectionOfferService>();
+        services.AddScoped<IConnectionSubscriptionService, ConnectionSubscriptionService>();
     }
 }

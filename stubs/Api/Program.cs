@@ -40,5 +40,16 @@ open.MapPortalAdministration(secured);
 secured.MapUsers();
 secured.MapTelemetry();
 secured.MapDashboard();
+secured.MapCustomers();
+secured.MapProviders();
+secured.MapSubscriptions();
+secured.MapResellers();
+secured.MapAuditLogs();
+secured.MapOffers();
+secured.MapInvoices();
+secured.MapReports();
+secured.MapSettings();
+secured.MapAlerts();
+secured.MapConnectors();
 
 app.Run();

@@ -2,7 +2,6 @@ using BaseRazorClassLibrary.Constants;
 using BaseRazorClassLibrary.Enumerations;
 using BaseRazorClassLibrary.Extensions;
 using BaseRazorClassLibrary.Models;
-using BaseRazorClassLibrary.Security;
 using BaseRazorClassLibrary.Services;
 using BaseRazorClassLibrary.Shared;
 using BaseRazorClassLibrary.Shared.Layouts;

@@ -298,7 +298,7 @@ namespace Spa.Pages.Customers
 
         private async Task SetupModels()
         {
-            customer = await CustomersService.GetCustomerById(_customerIdGuid, cancellationToken: ComponentCancellationToken);
+            customer = await CustomersService.GetCustomerById(_customerIdGuid, null, ComponentCancellationToken);
 
             if (customer is null)
             {

@@ -12,7 +12,6 @@ using BaseRazorClassLibrary.Services;
 using Spa.ViewModels.Providers;
 using BaseRazorClassLibrary.Shared;
 using BaseRazorClassLibrary.Shared.ResourceFiles;
-using BaseRazorClassLibrary.Models.Customers;
 using BaseRazorClassLibrary.Enums;
 using BaseRazorClassLibrary.Enumerations;
 using BaseRazorClassLibrary.Shared.Layouts;

@@ -1,5 +1,4 @@
 using BaseRazorClassLibrary.Enumerations;
-using BaseRazorClassLibrary.ExtensionMethods;
 using BaseRazorClassLibrary.Models;
 using BaseRazorClassLibrary.Shared;
 using BaseRazorClassLibrary.Shared.Layouts;

@@ -1,5 +1,4 @@
 using BaseRazorClassLibrary.Enumerations;
-using BaseRazorClassLibrary.Pages.Settings.ApiAccess;
 using BaseRazorClassLibrary.Services;
 using BaseRazorClassLibrary.Shared;
 using BaseRazorClassLibrary.Shared.Layouts;

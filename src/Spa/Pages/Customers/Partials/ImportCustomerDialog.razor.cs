@@ -2,7 +2,6 @@
 using BaseRazorClassLibrary;
 using BaseRazorClassLibrary.Enumerations;
 using BaseRazorClassLibrary.Enums;
-using BaseRazorClassLibrary.Requests.Customers;
 using BaseRazorClassLibrary.Services;
 using BaseRazorClassLibrary.Shared;
 using BaseRazorClassLibrary.Shared.Layouts;
@@ -21,11 +20,8 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using Newtonsoft.Json.Linq;
-using Spa.Requests.Customers;
 using Spa.Services;
 using Spa.ViewModels.Providers;
-using Spa.ViewModels.Providers.Customers.Requests;
-using Spa.ViewModels.Provisioning;
 using System.Net;
 using System.Net.Http.Json;
 

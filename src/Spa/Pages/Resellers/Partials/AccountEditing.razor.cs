@@ -5,7 +5,6 @@ using System.Net.Http.Json;
 using System.Threading.Tasks;
 using BaseRazorClassLibrary.Enums;
 using BaseRazorClassLibrary.Models;
-using BaseRazorClassLibrary.ResponsesModels;
 using BaseRazorClassLibrary.ViewModels.Resellers;
 using BaseRazorClassLibrary.ViewModels;
 using Microsoft.AspNetCore.Components;

@@ -1,6 +1,5 @@
 using BaseRazorClassLibrary.Services;
 using BaseRazorClassLibrary.Shared;
-using BaseRazorClassLibrary.Shared.Attributes;
 using BaseRazorClassLibrary.Shared.Layouts;
 using BaseRazorClassLibrary.Shared.ResourceFiles;
 using BaseRazorClassLibrary.ViewModels.Resellers;

@@ -1,8 +1,6 @@
 using BaseRazorClassLibrary.Enumerations;
-using BaseRazorClassLibrary.Infrastructure.Authentication;
 using BaseRazorClassLibrary.Services;
 using BaseRazorClassLibrary.Shared;
-using BaseRazorClassLibrary.Shared.Attributes;
 using BaseRazorClassLibrary.Shared.Extensions;
 using BaseRazorClassLibrary.Shared.Layouts;
 using BaseRazorClassLibrary.Shared.ResourceFiles;

@@ -30,7 +30,6 @@ using Microsoft.RazorClassLibrary.Partials.Orders;
 using Generic.RazorClassLibrary.Partials.Subscriptions;
 using System.Net.Http.Json;
 using BaseRazorClassLibrary.ViewModels.Providers;
-using BaseRazorClassLibrary.Constants.Claims;
 
 namespace Spa.Pages.Customers.Partials.Subscriptions;
 

@@ -15,7 +15,6 @@ using BaseRazorClassLibrary.ViewModels.Subscriptions;
 using BaseRazorClassLibrary.ViewModels.Subscriptions.Commit;
 using BaseRazorClassLibrary.ViewModels.Subscriptions.Label;
 using BaseRazorClassLibrary.ViewModels.Subscriptions.Manage;
-using BaseRazorClassLibrary.Models.Forms;
 
 namespace Spa.Pages.Customers.Partials.Subscriptions;
 
@@ -84,7 +83,7 @@ public partial class Manage : ComponentWithCancellationToken
         //Permissions
         canViewAuditLogs = permissions.Contains("AuditLogs.View");
 
-        await providersService.GetProviderInstanceById(Subscription!.ProviderInstanceId);
+        await providersService.GetProviderInstanceById(Subscription!.ProviderInstanceId, ComponentCancellationToken);
 
         readOnly = !claimsTokenService.IsAuthorized(permissions, ["Subscription.Manage"]);
 

@@ -13,7 +13,6 @@ using BaseRazorClassLibrary.Models;
 using BaseRazorClassLibrary.Models.Connectors;
 using BaseRazorClassLibrary.Partials;
 using BaseRazorClassLibrary.Partials.Subscriptions;
-using BaseRazorClassLibrary.Providers;
 using BaseRazorClassLibrary.Services;
 using BaseRazorClassLibrary.Services.Connectors;
 using BaseRazorClassLibrary.Shared;

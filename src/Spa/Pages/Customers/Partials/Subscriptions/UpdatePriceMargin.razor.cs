@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using BaseRazorClassLibrary.Enumerations;
 using BaseRazorClassLibrary.Extensions;
 using BaseRazorClassLibrary.Models;
-using BaseRazorClassLibrary.Requests.Subscriptions.CreateSubscription;
 using BaseRazorClassLibrary.Services;
 using BaseRazorClassLibrary.Shared;
 using BaseRazorClassLibrary.Shared.Layouts;

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using System.Linq.Expressions;
 using System.Net;
 using BaseRazorClassLibrary.Constants;

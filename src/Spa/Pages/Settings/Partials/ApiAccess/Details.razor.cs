@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace Spa.Pages.Settings.Partials.ApiAccess;
 
-[Layout(typeof(BaseRazorClassLibrary.Pages.Settings.Settings))]
+[Layout(typeof(Pages.Settings.Settings))]
 [Route("/Settings/api")]
 public class Details : ComponentWithCancellationToken
 {

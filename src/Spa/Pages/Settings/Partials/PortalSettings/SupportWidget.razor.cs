@@ -195,7 +195,7 @@ public class SupportWidget: ComponentWithCancellationToken
 
     protected override async Task OnInitializedAsync()
     {
-        List<string> roles = await claimsTokenService.GetPermissions();
+        HashSet<string> roles = await claimsTokenService.GetPermissions();
         if (!roles.Contains("PortalBranding.Manage"))
             navigationManager.NavigateTo("/Forbidden", forceLoad: false);
 

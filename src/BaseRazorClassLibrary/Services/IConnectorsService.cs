@@ -1,0 +1,9 @@
+using BaseRazorClassLibrary.Models.Connectors;
+
+namespace BaseRazorClassLibrary.Services;
+
+public interface IConnectorsService
+{
+    /// <summary>The connector; null when there is none with the id.</summary>
+    Task<ConnectorViewModel> GetByIdAsync(byte connectorId, CancellationToken cancellationToken);
+}
