@@ -227,6 +227,8 @@ public static class Identity
         var idClaims = Common();
         idClaims["aud"] = clientId;
         idClaims["ver"] = "2.0";
+        // The app's role claim (UserOptions.RoleClaim "role"), as its [Authorize(Roles = "csp")] pages expect it.
+        idClaims["role"] = Store.Str(user, "role").ToLowerInvariant();
         if (!string.IsNullOrEmpty(nonce)) idClaims["nonce"] = nonce;
 
         var accessClaims = Common();

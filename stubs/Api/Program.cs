@@ -47,7 +47,7 @@ secured.MapResellers();
 secured.MapAuditLogs();
 secured.MapOffers();
 secured.MapInvoices();
-secured.MapReports();
+secured.MapReports(open);
 secured.MapSettings();
 secured.MapAlerts();
 secured.MapConnectors();

@@ -137,8 +137,8 @@ public class Store
         {
             ["items"] = new JsonArray(page.Select(i => (JsonNode)i.DeepClone()).ToArray()),
             ["totalCount"] = all.Count,
-            ["pageNumber"] = pageNumber,
-            ["pageSize"] = pageSize,
+            ["totalPages"] = pageSize == 0 ? 1 : (all.Count + pageSize - 1) / pageSize,
+            ["paginationParameters"] = new JsonObject { ["pageNumber"] = pageNumber, ["pageSize"] = pageSize },
         };
     }
 

@@ -63,7 +63,7 @@ public class PortalTestContext : BunitContext
         var payload = new Dictionary<string, object>
         {
             ["userId"] = Guid.NewGuid().ToString(),
-            ["role"] = role,
+            ["role"] = role.ToLowerInvariant(),
             ["contextId"] = contextId.ToString(),
             ["permission"] = permissions,
             ["exp"] = DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeSeconds(),

@@ -28,7 +28,7 @@ public class SignInTests : PortalTestContext
         var user = await factory.CreateUserAsync(account,
             new RemoteAuthenticationUserOptions { AuthenticationType = "msal", NameClaim = "name", RoleClaim = "role" });
 
-        Assert.True(user.IsInRole("Reseller"));
+        Assert.True(user.IsInRole("reseller"));
         Assert.Equal(["Customer.View", "Reseller.View"], user.FindAll("permission").Select(c => c.Value));
         var request = Assert.Single(Http.To("/v1/Users/ClaimsToken")).Request;
         Assert.Equal($"Bearer {TestAccessTokenProvider.Token}", request.Headers.Authorization.ToString());
@@ -47,7 +47,7 @@ public class SignInTests : PortalTestContext
             .SetResult(ClaimsToken("CSP", ResellerId, null, "User.View"));
         var claimsTokenService = Services.GetRequiredService<IClaimsTokenService>();
 
-        Assert.Equal("CSP", await claimsTokenService.GetUserRole());
+        Assert.Equal("csp", await claimsTokenService.GetUserRole());
         Assert.Equal(["User.View"], await claimsTokenService.GetPermissions());
         Assert.True(claimsTokenService.IsAuthorized(["User.View"], ["User.Manage", "User.View"]));
         Assert.False(claimsTokenService.IsAuthorized(["User.View"], ["User.Manage"]));

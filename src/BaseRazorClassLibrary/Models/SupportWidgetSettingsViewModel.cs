@@ -1,7 +1,10 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace BaseRazorClassLibrary.Models;
 
 public class SupportWidgetSettingsViewModel
 {
+    [Required]
     public string ScriptContent { get; set; }
 
     public bool ResellerAccess { get; set; }

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using BaseRazorClassLibrary.Models.Connectors;
 
 namespace BaseRazorClassLibrary.Services;
@@ -16,5 +17,12 @@ public class ConnectorsService : IConnectorsService
     {
         var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
         return await ConnectorsHttp.GetOrNullAsync<ConnectorViewModel>(client, $"/v1/Connectors/{connectorId}", cancellationToken);
+    }
+
+    /// <inheritdoc />
+    public async Task<List<ConnectorViewModel>> GetAllAsync(CancellationToken cancellationToken)
+    {
+        var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
+        return await client.GetFromJsonAsync<List<ConnectorViewModel>>("/v1/Connectors", cancellationToken) ?? [];
     }
 }

@@ -3,7 +3,8 @@ using Microsoft.AspNetCore.Components;
 namespace BaseRazorClassLibrary.Shared;
 
 /// <summary>
-/// A component whose pending requests are cancelled when it is disposed.
+/// A component whose pending requests are cancelled when it is disposed (the token stays readable afterwards,
+/// for code that was still running).
 /// </summary>
 public abstract class ComponentWithCancellationToken : ComponentBase, IDisposable
 {
@@ -17,7 +18,6 @@ public abstract class ComponentWithCancellationToken : ComponentBase, IDisposabl
         {
             _cancellationTokenSource.Cancel();
         }
-        _cancellationTokenSource.Dispose();
         GC.SuppressFinalize(this);
     }
 }

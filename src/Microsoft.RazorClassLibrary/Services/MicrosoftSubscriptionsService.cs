@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using BaseRazorClassLibrary.ViewModels.Subscriptions;
 using Microsoft.AspNetCore.WebUtilities;
 
 namespace Microsoft.RazorClassLibrary.Services;
@@ -19,11 +20,19 @@ public class MicrosoftSubscriptionsService : IMicrosoftSubscriptionsService
         return await client.GetFromJsonAsync<bool>(url, cancellationToken);
     }
 
-    public async Task<HttpResponseMessage> MigrateSubscription(Guid customerId, Guid subscriptionId, Guid? resellerId, CancellationToken cancellationToken)
+    public async Task<IEnumerable<SubscriptionTransitionViewModel>> GetMigrationOffers(Guid customerId, Guid subscriptionId, CancellationToken cancellationToken)
+    {
+        var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
+        return await client.GetFromJsonAsync<List<SubscriptionTransitionViewModel>>(
+            $"/v1/Customers/{customerId}/Subscriptions/{subscriptionId}/Migrate/eligible-offers", cancellationToken);
+    }
+
+    public async Task<HttpResponseMessage> MigrateSubscription(Guid customerId, Guid subscriptionId, Guid? resellerId,
+        SubscriptionTransitionViewModel migration, CancellationToken cancellationToken)
     {
         var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
         var url = WithReseller($"/v1/Customers/{customerId}/Subscriptions/{subscriptionId}/Migrate", resellerId);
-        return await client.PostAsync(url, null, cancellationToken);
+        return await client.PostAsJsonAsync(url, migration, cancellationToken);
     }
 
     private static string WithReseller(string url, Guid? resellerId) =>

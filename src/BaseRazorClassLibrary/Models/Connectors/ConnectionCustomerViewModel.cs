@@ -9,6 +9,8 @@ public class ConnectionCustomerViewModel : ConnectionMappingViewModel
 {
     public Guid CustomerId { get; set; }
 
+    public string CustomerName { get; set; }
+
     public string ConnectionCompanyId { get; set; }
 
     public string ConnectionCompanyName { get; set; }

@@ -9,6 +9,8 @@ public class ConnectionOfferViewModel : ConnectionMappingViewModel
 {
     public Guid OfferId { get; set; }
 
+    public string OfferName { get; set; }
+
     public string OfferSegment { get; set; }
 
     public string OfferTerm { get; set; }

@@ -9,6 +9,15 @@ public class ConnectionSubscriptionViewModel : ConnectionMappingViewModel
 {
     public Guid ConnectorConnectionId { get; set; }
 
+    public Guid SubscriptionId { get; set; }
+
+    public string SubscriptionName { get; set; }
+
+    public string CustomerName { get; set; }
+
+    /// <summary>The company the subscription's customer is mapped to, whose contracts it can be mapped to.</summary>
+    public string ConnectionCompanyId { get; set; }
+
     public string ConnectionContractId { get; set; }
 
     public string ConnectionContractName { get; set; }

@@ -11,4 +11,7 @@ public class ConnectorConnectionCreationRequest
     public string Alias { get; set; }
 
     public byte ConnectorId { get; set; }
+
+    /// <summary>The connector's own fields (e.g. Autotask's credentials), by field name.</summary>
+    public Dictionary<string, string> ConnectionData { get; set; } = new();
 }

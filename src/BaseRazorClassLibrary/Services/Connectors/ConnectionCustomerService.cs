@@ -16,6 +16,13 @@ public class ConnectionCustomerService : IConnectionCustomerService
     private static string Route(Guid connectionId) => $"/v1/Connectors/Connections/{connectionId}/Customers";
 
     /// <inheritdoc />
+    public async Task<IEnumerable<ConnectionCustomerViewModel>> GetConnectionCustomersAsync(Guid connectionId, CancellationToken cancellationToken)
+    {
+        var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
+        return await client.GetFromJsonAsync<List<ConnectionCustomerViewModel>>(Route(connectionId), cancellationToken);
+    }
+
+    /// <inheritdoc />
     public async Task<ConnectionCustomerViewModel> GetCustomerConnectionMappingAsync(Guid connectionId, Guid customerId, CancellationToken cancellationToken)
     {
         var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");

@@ -25,6 +25,13 @@ public class ConnectionOfferService : IConnectionOfferService
         });
 
     /// <inheritdoc />
+    public async Task<IEnumerable<ConnectionOfferViewModel>> GetConnectionOffersAsync(Guid connectionId, CancellationToken cancellationToken)
+    {
+        var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
+        return await client.GetFromJsonAsync<List<ConnectionOfferViewModel>>(Route(connectionId), cancellationToken);
+    }
+
+    /// <inheritdoc />
     public async Task<bool> GetOfferMappingEligibilityAsync(Guid connectionId, Guid offerId, string segment, string termDuration,
         string billingFrequency, CancellationToken cancellationToken)
     {

@@ -13,6 +13,36 @@ public class ConnectionSubscriptionService : IConnectionSubscriptionService
         _clientFactory = clientFactory;
     }
 
+    private static string Route(Guid connectionId) => $"/v1/Connectors/Connections/{connectionId}";
+
+    /// <inheritdoc />
+    public async Task<IEnumerable<ConnectionSubscriptionViewModel>> GetConnectionSubscriptionsAsync(Guid connectionId, CancellationToken cancellationToken)
+    {
+        var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
+        return await client.GetFromJsonAsync<List<ConnectionSubscriptionViewModel>>($"{Route(connectionId)}/Subscriptions", cancellationToken);
+    }
+
+    /// <inheritdoc />
+    public async Task<IEnumerable<ConnectionContractViewModel>> GetPossibleConnectionContractsAsync(Guid connectionId, string searchValue,
+        string connectionCompanyId, CancellationToken cancellationToken)
+    {
+        var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
+        var url = QueryHelpers.AddQueryString($"{Route(connectionId)}/Contracts/Possible", new Dictionary<string, string>
+        {
+            { "searchValue", searchValue ?? string.Empty },
+            { "connectionCompanyId", connectionCompanyId ?? string.Empty },
+        });
+        return await client.GetFromJsonAsync<List<ConnectionContractViewModel>>(url, cancellationToken);
+    }
+
+    /// <inheritdoc />
+    public async Task CreateConnectionSubscriptionMappingAsync(ConnectionSubscriptionViewModel mapping, Guid connectionId,
+        CancellationToken cancellationToken)
+    {
+        var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
+        await ConnectorsHttp.SendAsync(client, HttpMethod.Post, $"{Route(connectionId)}/Subscriptions", mapping, cancellationToken);
+    }
+
     /// <inheritdoc />
     public async Task<ConnectionSubscriptionViewModel> GetConnectionSubscriptionBySubscriptionIdAsync(Guid customerId, Guid subscriptionId,
         CancellationToken cancellationToken)

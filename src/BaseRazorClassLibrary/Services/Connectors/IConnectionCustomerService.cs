@@ -5,6 +5,9 @@ namespace BaseRazorClassLibrary.Services.Connectors;
 /// <summary>Maps customers to the companies of a connection.</summary>
 public interface IConnectionCustomerService
 {
+    /// <summary>The customers within the signed-in user's context, each with its mapping on the connection.</summary>
+    Task<IEnumerable<ConnectionCustomerViewModel>> GetConnectionCustomersAsync(Guid connectionId, CancellationToken cancellationToken);
+
     /// <summary>The customer's mapping on the connection; null when it has none.</summary>
     Task<ConnectionCustomerViewModel> GetCustomerConnectionMappingAsync(Guid connectionId, Guid customerId, CancellationToken cancellationToken);
 

@@ -5,6 +5,9 @@ namespace BaseRazorClassLibrary.Services.Connectors;
 /// <summary>Maps offers (with segment, term and billing frequency) to the services of a connection.</summary>
 public interface IConnectionOfferService
 {
+    /// <summary>The offers (with segment, term and billing frequency) within the signed-in user's context, each with its mapping on the connection.</summary>
+    Task<IEnumerable<ConnectionOfferViewModel>> GetConnectionOffersAsync(Guid connectionId, CancellationToken cancellationToken);
+
     /// <summary>Whether the offer can be mapped on the connection.</summary>
     Task<bool> GetOfferMappingEligibilityAsync(Guid connectionId, Guid offerId, string segment, string termDuration, string billingFrequency,
         CancellationToken cancellationToken);

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
 using BaseRazorClassLibrary.Enumerations;
 
@@ -18,7 +19,9 @@ public class AlertTriggerViewModel
 
     public AlertPolicy Policy { get; set; }
 
+    [Range(0d, double.MaxValue, MinimumIsExclusive = true, ErrorMessage = "The alert value must be above 0%.")]
     public decimal Value { get; set; }
 
+    [Required]
     public AlertSeverity Severity { get; set; }
 }

@@ -1,3 +1,6 @@
+using BaseRazorClassLibrary.Enumerations;
+using BaseRazorClassLibrary.Models;
+
 namespace BaseRazorClassLibrary.ViewModels.Offers;
 
 /// <summary>
@@ -14,6 +17,13 @@ public class OfferListItem
     public string ImageUrl { get; set; }
 
     public bool IsDisabled { get; set; }
+
+    public OfferType OfferType { get; set; }
+
+    public BillingType BillingType { get; set; }
+
+    /// <summary>The offer's price, as the list shows it.</summary>
+    public PriceViewModel Price { get; set; }
 
     public string GetImageUrl() => ImageUrl ?? string.Empty;
 }

@@ -191,6 +191,15 @@ namespace Spa.Pages.Customers
             }
         }
 
+        protected override async Task OnParametersSetAsync()
+        {
+            // The tabs share this page: opening another subscription from the list keeps the page and changes SubscriptionId.
+            if (customer != null && !string.IsNullOrWhiteSpace(SubscriptionId) && subscription?.Id.ToString() != SubscriptionId)
+            {
+                subscription = await subscriptionsService.GetSubscriptionById(customer.Id, Guid.Parse(SubscriptionId), ComponentCancellationToken);
+            }
+        }
+
         public override void Dispose()
         {
             base.Dispose();

@@ -461,6 +461,7 @@ namespace Spa.Pages.Offers
         private void InitReportFileGeneration()
         {
             providerInstances.RemoveAll(x => !x.OfferTypes.Intersect(offerTypes).Any() || !x.Provider.Name.Equals("Microsoft"));
+            if (providerInstances.Count == 0) return;
             // first element as default option
             generateReportFile.ProviderInstanceId = providerInstances.FirstOrDefault().Id;
             

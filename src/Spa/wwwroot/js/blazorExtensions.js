@@ -154,3 +154,43 @@ window.initSelect2 = function (selectFunctionName, unselectFunctionName) {
         }
     }).observe(document.documentElement, { childList: true, subtree: true });
 })();
+
+// The subscription's associated-reseller select (#kt_select2): its value is sent to the static [JSInvokable]
+// method UpdateSelectedValue of the Spa assembly.
+document.addEventListener("change", function (e) {
+    if (e.target && e.target.matches && e.target.matches("#kt_select2 select")) {
+        DotNet.invokeMethodAsync("Spa", "UpdateSelectedValue", e.target.value);
+    }
+});
+
+// Stand-in for the Power BI embedding (the Power BI service can't be reached here): shows, in the report's container,
+// which report and embed data the page handed over.
+window.InitializePowerBIReport = function (containerSelector, embedToken, embedUrl, reportId, datasetId, shouldDisplayTabs) {
+    var container = document.querySelector(containerSelector);
+    if (!container) {
+        return;
+    }
+    var rows = [["Report", reportId], ["Dataset", datasetId], ["Embed URL", embedUrl], ["Embed token", embedToken],
+        ["Page tabs", shouldDisplayTabs ? "shown" : "hidden"]];
+    container.innerHTML = "";
+    var box = document.createElement("div");
+    box.className = "p-8";
+    box.setAttribute("data-powerbi-stand-in", "");
+    var title = document.createElement("h3");
+    title.textContent = "Power BI report (stand-in: the embedding service is not reachable)";
+    box.appendChild(title);
+    var list = document.createElement("dl");
+    list.className = "row mt-4";
+    rows.forEach(function (row) {
+        var term = document.createElement("dt");
+        term.className = "col-sm-2";
+        term.textContent = row[0];
+        var value = document.createElement("dd");
+        value.className = "col-sm-10 text-break font-monospace";
+        value.textContent = row[1] == null ? "" : String(row[1]);
+        list.appendChild(term);
+        list.appendChild(value);
+    });
+    box.appendChild(list);
+    container.appendChild(box);
+};

@@ -27,7 +27,7 @@ namespace Spa.Pages.Settings.Partials.PortalSettings
         /// <summary>
         /// The editable context within the form.
         /// </summary>
-        private EditContext? editContext;
+        private EditContext? editContext = new(new List<CarouselPanelUpdateViewModel>());
 
         /// <summary>
         /// Whether the success message should show.

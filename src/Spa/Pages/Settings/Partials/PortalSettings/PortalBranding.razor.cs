@@ -39,7 +39,7 @@ namespace Spa.Pages.Settings.Partials.PortalSettings
         const string SuccessIconMarkup = "<div class=\"swal2-icon swal2-success swal2-icon-show d-flex\"><div class=\"swal2-success-circular-line-left\" style=\"background-color: rgb(255, 255, 255);\"></div>\n<span class=\"swal2-success-line-tip\"></span> <span class=\"swal2-success-line-long\"></span>\n<div class=\"swal2-success-ring\"></div> <div class=\"swal2-success-fix\" style=\"background-color: rgb(255, 255, 255);\"></div>\n<div class=\"swal2-success-circular-line-right\" style=\"background-color: rgb(255, 255, 255);\"></div></div>";
 
         public PortalBrandingViewModel portalBranding = new();
-        EditContext editContext;
+        EditContext editContext = new(new PortalBrandingViewModel());
         string pageTitle;
         ImageFile companyLogoFile = new();
         ImageFile faviconFile = new();
