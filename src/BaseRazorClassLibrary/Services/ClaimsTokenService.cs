@@ -17,6 +17,9 @@ public class ClaimsTokenService : IClaimsTokenService
     private readonly IHttpClientFactory _clientFactory;
     private readonly ILocalStorageService _localStorage;
 
+    // The token read last: pages read their claims before their first render, so they get them without waiting.
+    private JwtSecurityToken _token;
+
     public ClaimsTokenService(IHttpClientFactory clientFactory, ILocalStorageService localStorage)
     {
         _clientFactory = clientFactory;
@@ -32,12 +35,17 @@ public class ClaimsTokenService : IClaimsTokenService
     /// <inheritdoc />
     public async Task UnsetUserClaimsToken()
     {
+        _token = null;
         await _localStorage.RemoveItemAsync(ClaimsTokenStorageKey);
     }
 
     /// <inheritdoc />
     public async Task<IEnumerable<Claim>> TryGetClaimsAndSetIfNotSet()
     {
+        if (IsUnexpired(_token))
+        {
+            return _token.Claims;
+        }
         var token = ReadUnexpired(await _localStorage.GetItemAsStringAsync(ClaimsTokenStorageKey));
         if (token is null)
         {
@@ -50,6 +58,7 @@ public class ClaimsTokenService : IClaimsTokenService
                 return null;
             }
         }
+        _token = token;
         return token?.Claims;
     }
 
@@ -85,6 +94,7 @@ public class ClaimsTokenService : IClaimsTokenService
         var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedNoErrorHandlingClient");
         var response = await client.GetFromJsonAsync<ClaimsTokenResponse>("/v1/Users/ClaimsToken");
         await _localStorage.SetItemAsStringAsync(ClaimsTokenStorageKey, response.ClaimsToken);
+        _token = ReadUnexpired(response.ClaimsToken);
         return response.ClaimsToken;
     }
 
@@ -96,8 +106,11 @@ public class ClaimsTokenService : IClaimsTokenService
             return null;
         }
         var token = new JwtSecurityTokenHandler().ReadJwtToken(value);
-        return token.ValidTo == DateTime.MinValue || token.ValidTo > DateTime.UtcNow ? token : null;
+        return IsUnexpired(token) ? token : null;
     }
+
+    private static bool IsUnexpired(JwtSecurityToken token) =>
+        token is not null && (token.ValidTo == DateTime.MinValue || token.ValidTo > DateTime.UtcNow);
 
     private class ClaimsTokenResponse
     {
