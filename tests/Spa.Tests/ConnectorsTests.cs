@@ -37,7 +37,7 @@ public class ConnectorsTests : PortalTestContext
 
         Fill(page, "Fabrikam Autotask", "api@fabrikam.example");
 
-        page.WaitForAssertion(() => Assert.Contains("Connection created", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("The Autotask connection was created.", page.Markup));
         Assert.Equal("{\"alias\":\"Fabrikam Autotask\",\"connectorId\":1,\"connectionData\":{\"Username\":\"api@fabrikam.example\",\"Secret\":\"s3cret\",\"IntegrationCode\":\"INT-1\"}}",
             Http.To("/v1/Connectors/Connections").Single().Body);
         page.Find(".modal.show .btn-primary").Click();
