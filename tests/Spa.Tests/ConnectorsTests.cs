@@ -45,6 +45,22 @@ public class ConnectorsTests : PortalTestContext
     }
 
     [Theory]
+    [InlineData(true, 1)]
+    [InlineData(false, 0)]
+    public void ConnectorsPageListsTheConnectionsAndLinksCreationOnlyWithItsPermission(bool canCreate, int createLinks)
+    {
+        SignIn("Reseller", canCreate ? ["ConnectorConnections.View", "ConnectorConnections.Create"] : ["ConnectorConnections.View"]);
+        Http.Answer(HttpMethod.Get, "/v1/Connectors", new[] { new { id = 1, name = "Autotask" } });
+        Http.Answer(HttpMethod.Get, "/v1/Connectors/Connections", new[] { new { id = ConnectionId, alias = "Fabrikam Autotask", connectorId = 1, connectorName = "Autotask" } });
+
+        var page = Render<List>();
+
+        page.WaitForAssertion(() => Assert.Contains("Fabrikam Autotask", page.Markup));
+        Assert.Single(page.FindAll($"a[href='/Connectors/Connections/{ConnectionId}/CustomerMapping']"));
+        Assert.Equal(createLinks, page.FindAll("a[href='/Connectors/1/CreateConnection']").Count);
+    }
+
+    [Theory]
     [InlineData("", "api@fabrikam.example", "The Alias field is required.")]
     [InlineData("Fabrikam Autotask", "not-an-email", "The Username field is not a valid e-mail address.")]
     public void AnInvalidFormIsRefusedWithItsMessageAndNothingIsSent(string alias, string username, string message)
