@@ -35,6 +35,10 @@ namespace Spa.MessageHandlers
             catch (Exception exception)
             {
                 // Ignore the exception if the message request was cancelled
+                if (exception is TaskCanceledException)
+                {
+                    throw;
+                }
                 if (exception is not TaskCanceledException)
                 {
                     await _telemetryService.TrackException($"Error sending {request?.Method} request to {request?.RequestUri}", 

@@ -31,7 +31,9 @@ public static class Offers
                 return Error(request, 404, "The offer does not exist on this provider instance.");
             var item = ListItem(store, offer);
             foreach (var key in new[] { "description", "isTrial", "minQuantity", "maxQuantity" }) item[key] = Store.Prop(offer, key)?.DeepClone();
-            item["isAddon"] = item["hasPreRequisites"] = (Store.Prop(offer, "prerequisiteOfferIds") as JsonArray)?.Count > 0;
+            var hasPrerequisites = (Store.Prop(offer, "prerequisiteOfferIds") as JsonArray)?.Count > 0;
+            item["isAddon"] = hasPrerequisites;
+            item["hasPreRequisites"] = hasPrerequisites;
             item["prices"] = new JsonArray(PriceOf(offer));
             item["basePrices"] = new JsonArray(PriceOf(offer));
             return Results.Json(item);
