@@ -1,6 +1,7 @@
 // Stand-in: the portal API's risk-centre routes (alerts, outdated Azure consumptions, subscriptions without PEC and their
 // exports), computed from the in-memory store for the signed-in user's context. Exports add a file through Reports.AddReportFile.
 using System.Text.Json.Nodes;
+using static Api.ApiErrors;
 
 namespace Api.Routes;
 
@@ -82,15 +83,6 @@ public static class Alerts
                 return Results.Json(Store.Prop(subscription, "resourcesWithoutPec") ?? new JsonArray());
             });
     }
-
-    /// <summary>The error body the API answers with.</summary>
-    public static IResult Error(HttpRequest request, int status, string description, string type) =>
-        Results.Json(new JsonObject
-        {
-            ["CorrelationId"] = request.Headers["X-Correlation-Id"].ToString(),
-            ["Description"] = description,
-            ["Type"] = type,
-        }, statusCode: status);
 
     /// <summary>The alerts of the customers in the user's context, shaped as the portal's alert view model.</summary>
     private static List<JsonObject> AlertsInContext(Store store, HttpRequest request)

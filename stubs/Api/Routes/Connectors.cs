@@ -3,6 +3,7 @@
 // can't be had: its companies, services and contracts are the seeded "autotaskCompanies", "autotaskServices" and
 // "autotaskContracts". Mappings are stored in "connectionCustomers", "connectionOffers" and "connectionSubscriptions".
 using System.Text.Json.Nodes;
+using static Api.ApiErrors;
 
 namespace Api.Routes;
 
@@ -26,15 +27,15 @@ public static class Connectors
         secured.MapPost("/Connectors/Connections", (JsonObject body, HttpRequest request, Store store) =>
         {
             var alias = Store.Str(body, "alias")?.Trim();
-            if (string.IsNullOrEmpty(alias)) return Alerts.Error(request, 400, "The alias is required.", "ValidationException");
+            if (string.IsNullOrEmpty(alias)) return Error(request, 400, "The alias is required.", "ValidationException");
             var connector = store.Find("connectors", Store.Str(body, "connectorId"));
-            if (connector is null) return Alerts.Error(request, 404, "The connector does not exist.", "EntityNotFoundException");
+            if (connector is null) return Error(request, 404, "The connector does not exist.", "EntityNotFoundException");
             var data = Store.Prop(body, "connectionData") as JsonObject ?? new JsonObject();
             var missing = new[] { "Username", "Secret", "IntegrationCode" }.Where(f => string.IsNullOrWhiteSpace(Store.Str(data, f))).ToList();
             if (Store.Str(connector, "name") == "Autotask" && missing.Count > 0)
-                return Alerts.Error(request, 400, $"Autotask refused the credentials: {string.Join(", ", missing)} missing.", "ValidationException");
+                return Error(request, 400, $"Autotask refused the credentials: {string.Join(", ", missing)} missing.", "ValidationException");
             if (ConnectionsInContext(store, request).Any(c => string.Equals(Store.Str(c, "alias"), alias, StringComparison.OrdinalIgnoreCase)))
-                return Alerts.Error(request, 409, $"A connection named {alias} already exists.", "ConflictException");
+                return Error(request, 409, $"A connection named {alias} already exists.", "ConflictException");
 
             var connection = store.Add("connectorConnections", new JsonObject
             {
@@ -181,7 +182,7 @@ public static class Connectors
     /// <summary>Answers the value (204 when null), or 404 when the connection is not the user's.</summary>
     private static IResult InConnection(Store store, HttpRequest request, string connectionId, Func<JsonNode> answer) =>
         FindConnection(store, request, connectionId) is null
-            ? Alerts.Error(request, 404, "The connection does not exist.", "EntityNotFoundException")
+            ? Error(request, 404, "The connection does not exist.", "EntityNotFoundException")
             : answer() is { } value ? Results.Json(value) : Results.NoContent();
 
     /// <summary>The far side's records (of one company, when given) whose name matches searchValue, under the view model's names.</summary>
@@ -225,8 +226,8 @@ public static class Connectors
     private static IResult SaveMapping(Store store, HttpRequest request, string connectionId, string refused, string collection, string key,
         JsonObject mapping, string operation, string customerId)
     {
-        if (FindConnection(store, request, connectionId) is null) return Alerts.Error(request, 404, "The connection does not exist.", "EntityNotFoundException");
-        if (refused is not null) return Alerts.Error(request, 400, refused, "ValidationException");
+        if (FindConnection(store, request, connectionId) is null) return Error(request, 404, "The connection does not exist.", "EntityNotFoundException");
+        if (refused is not null) return Error(request, 400, refused, "ValidationException");
         mapping["connectorConnectionId"] = connectionId;
         var previous = store.Find(collection, key);
         if (previous is null)
@@ -255,7 +256,7 @@ public static class OrderConnectionMappings
 
         secured.MapGet(Order + "/PossibleContracts", (string connectionId, string orderId, HttpRequest request, Store store) =>
         {
-            if (OrderIn(store, request, connectionId, orderId) is null) return Alerts.Error(request, 404, "The order does not exist.", "EntityNotFoundException");
+            if (OrderIn(store, request, connectionId, orderId) is null) return Error(request, 404, "The order does not exist.", "EntityNotFoundException");
             string search = request.Query["searchValue"], companyId = request.Query["connectionCompanyId"];
             return Results.Json(new JsonArray(store.List("autotaskContracts")
                 .Where(c => Store.Str(c, "companyId") == companyId && (string.IsNullOrWhiteSpace(search) || Store.Str(c, "name").Contains(search, StringComparison.OrdinalIgnoreCase)))
@@ -264,12 +265,12 @@ public static class OrderConnectionMappings
 
         secured.MapPost(Order + "/SubscriptionMapping", (string connectionId, string orderId, JsonObject body, HttpRequest request, Store store) =>
         {
-            if (OrderIn(store, request, connectionId, orderId) is not { } order) return Alerts.Error(request, 404, "The order does not exist.", "EntityNotFoundException");
+            if (OrderIn(store, request, connectionId, orderId) is not { } order) return Error(request, 404, "The order does not exist.", "EntityNotFoundException");
             string customerId = Store.Str(order, "customerId"), subscriptionId = Store.Str(order, "subscriptionId");
             var company = store.Find("connectionCustomers", $"{connectionId}:{customerId}");
             var contract = store.Find("autotaskContracts", Store.Str(body, "connectionContractId"));
             if (company is null || contract is null || Store.Str(contract, "companyId") != Store.Str(company, "connectionCompanyId"))
-                return Alerts.Error(request, 400, "The contract does not belong to the company the customer is mapped to.", "ValidationException");
+                return Error(request, 400, "The contract does not belong to the company the customer is mapped to.", "ValidationException");
             var key = $"{connectionId}:{subscriptionId}";
             var previous = store.Find("connectionSubscriptions", key);
             store.Remove("connectionSubscriptions", key);

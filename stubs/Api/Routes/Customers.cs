@@ -1,6 +1,7 @@
 // Stand-in: the portal API's routes for customers, their provider relationships, imports, price margins and validations, kept in the in-memory store.
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using static Api.ApiErrors;
 using System.Text.RegularExpressions;
 
 namespace Api.Routes;
@@ -272,14 +273,6 @@ public static class Customers
         }
         return permission is null || Can(store, user, permission) ? null : Error(request, 403, $"You need the permission {permission}.");
     }
-
-    /// <summary>An error answer with the body the Spa reads (ErrorResponseViewModel).</summary>
-    public static IResult Error(HttpRequest request, int status, string description) => Results.Json(new JsonObject
-    {
-        ["CorrelationId"] = request.Headers["X-Correlation-Id"].ToString(),
-        ["Description"] = description,
-        ["Type"] = status == 404 ? "EntityNotFoundException" : status == 403 ? "ForbiddenException" : "ValidationException",
-    }, statusCode: status);
 
     private static bool Can(Store store, JsonObject user, string permission) =>
         (store.Get("rolePermissions")?[Store.Str(user, "role")] as JsonArray)?.Any(p => p?.ToString() == permission) == true;

@@ -2,6 +2,7 @@
 // line-items file cover the lines of the context asked for (all, a reseller's customers, or one customer).
 using System.Globalization;
 using System.Text.Json.Nodes;
+using static Api.ApiErrors;
 
 namespace Api.Routes;
 
@@ -11,7 +12,7 @@ public static class Invoices
     {
         secured.MapGet("/Invoices", (HttpRequest request, Store store) =>
         {
-            if (Context(store, request) is not { } context) return Offers.Error(request, 403, "The invoices of this context are not available to the user.");
+            if (Context(store, request) is not { } context) return Error(request, 403, "The invoices of this context are not available to the user.");
             string instanceId = request.Query["providerInstanceId"], type = request.Query["type"];
             var invoices = store.List("invoices")
                 .Where(i => string.Equals(Store.Str(i, "providerInstanceId"), instanceId, StringComparison.OrdinalIgnoreCase)
@@ -24,15 +25,15 @@ public static class Invoices
 
         secured.MapPost("/Invoices/{id}/LineItemsFile", (string id, HttpRequest request, Store store) =>
         {
-            if (Context(store, request) is not { } context) return Offers.Error(request, 403, "The invoices of this context are not available to the user.");
+            if (Context(store, request) is not { } context) return Error(request, 403, "The invoices of this context are not available to the user.");
             var invoice = store.Find("invoices", id);
-            if (invoice is null) return Offers.Error(request, 404, "The invoice does not exist.");
-            if (Store.Str(invoice, "status") != "Completed") return Offers.Error(request, 400, "The invoice is not completed yet.");
+            if (invoice is null) return Error(request, 404, "The invoice does not exist.");
+            if (Store.Str(invoice, "status") != "Completed") return Error(request, 400, "The invoice is not completed yet.");
             string fileFormat = request.Query["fileFormat"];
             CultureInfo culture = null;
             try { if (!string.IsNullOrEmpty(fileFormat)) culture = CultureInfo.GetCultureInfo(fileFormat, predefinedOnly: true); }
             catch (CultureNotFoundException) { }
-            if (culture is null) return Offers.Error(request, 400, $"The file format {fileFormat} is not supported.");
+            if (culture is null) return Error(request, 400, $"The file format {fileFormat} is not supported.");
 
             var lines = LinesOf(invoice, context.CustomerIds);
             var customers = store.List("customers").ToDictionary(c => Store.Str(c, "id"), c => Store.Str(c, "name"));
@@ -62,9 +63,9 @@ public static class Invoices
 
         secured.MapGet("/Invoices/{id}/LineItemsFile", (string id, HttpRequest request, Store store) =>
         {
-            if (Context(store, request) is not { } context) return Offers.Error(request, 403, "The invoices of this context are not available to the user.");
+            if (Context(store, request) is not { } context) return Error(request, 403, "The invoices of this context are not available to the user.");
             var file = FileOf(store, id, context.Key);
-            if (file is null) return Offers.Error(request, 404, "The invoice has no line items file.");
+            if (file is null) return Error(request, 404, "The invoice has no line items file.");
             return Results.Json(new JsonObject
             {
                 ["status"] = Store.Str(file, "status"),

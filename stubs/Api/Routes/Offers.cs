@@ -1,6 +1,7 @@
 // Stand-in: the portal API's routes for offers, catalogue, marketplace publishers and price lists, kept in the in-memory store.
 using System.Globalization;
 using System.Text.Json.Nodes;
+using static Api.ApiErrors;
 
 namespace Api.Routes;
 
@@ -137,14 +138,6 @@ public static class Offers
             return Results.NoContent();
         });
     }
-
-    /// <summary>An error body as the API answers it.</summary>
-    internal static IResult Error(HttpRequest request, int status, string description) => Results.Json(new JsonObject
-    {
-        ["CorrelationId"] = request.Headers["X-Correlation-Id"].ToString() is { Length: > 0 } id ? id : Guid.NewGuid().ToString(),
-        ["Description"] = description,
-        ["Type"] = status == 404 ? "EntityNotFoundException" : status == 409 ? "ConflictException" : "ValidationException",
-    }, statusCode: status);
 
     /// <summary>A CSV text of the header and rows.</summary>
     internal static string Csv(string[] header, IEnumerable<string[]> rows, string separator)

@@ -1,5 +1,6 @@
 // Stand-in: the portal API's routes for providers, provider instances and their customers, kept in the in-memory store.
 using System.Text.Json.Nodes;
+using static Api.ApiErrors;
 
 namespace Api.Routes;
 
@@ -19,7 +20,7 @@ public static class Providers
         secured.MapGet("/Providers/Instances/{id:guid}", (HttpRequest request, Store store, string id) =>
             store.Find("providerInstances", id) is { } instance
                 ? Results.Json(InstanceView(store, instance))
-                : Customers.Error(request, 404, $"Provider instance {id} does not exist."));
+                : Error(request, 404, $"Provider instance {id} does not exist."));
 
         // The customers the provider instance has that are not yet in the portal, in the user's (or the given reseller's) context.
         secured.MapGet("/Providers/Instances/{id:guid}/customers", (HttpRequest request, Store store, string id, string resellerId) =>
@@ -45,7 +46,7 @@ public static class Providers
         {
             if (ProviderCustomer(store, request, id, customerId, out var source) is { } notFound) return notFound;
             if (store.List("customers").Any(c => (bool?)Store.Prop(c, "isDeleted") != true && string.Equals(Store.Str(c, "microsoftTenantId"), customerId, StringComparison.OrdinalIgnoreCase)))
-                return Customers.Error(request, 409, $"{Store.Str(source, "companyName")} is already a customer of the portal.");
+                return Error(request, 409, $"{Store.Str(source, "companyName")} is already a customer of the portal.");
             var instance = store.Find("providerInstances", id);
             var owner = ResellerContext(request, resellerId) ?? Store.Str(source, "resellerId");
             var customer = new JsonObject();
@@ -119,6 +120,6 @@ public static class Providers
     {
         customer = store.List("providerInstanceCustomers").FirstOrDefault(c =>
             string.Equals(Store.Str(c, "providerInstanceId"), id, StringComparison.OrdinalIgnoreCase) && string.Equals(Store.Str(c, "id"), customerId, StringComparison.OrdinalIgnoreCase));
-        return customer is null ? Customers.Error(request, 404, $"The provider instance has no customer {customerId}.") : null;
+        return customer is null ? Error(request, 404, $"The provider instance has no customer {customerId}.") : null;
     }
 }

@@ -2,6 +2,7 @@
 // reports cannot be embedded here: their descriptions come from the seed with an embed token made up per request.
 using System.Text;
 using System.Text.Json.Nodes;
+using static Api.ApiErrors;
 
 namespace Api.Routes;
 
@@ -22,8 +23,8 @@ public static class Reports
         secured.MapGet("/reports/generated-reports/{id}", (string id, HttpRequest request, Store store) =>
         {
             var file = FilesInContext(store, request).FirstOrDefault(f => string.Equals(Store.Str(f, "id"), id, StringComparison.OrdinalIgnoreCase));
-            if (file is null) return Offers.Error(request, 404, "The report file does not exist.");
-            if (Store.Str(file, "status") != "Available") return Offers.Error(request, 400, "The report file is not available yet.");
+            if (file is null) return Error(request, 404, "The report file does not exist.");
+            if (Store.Str(file, "status") != "Available") return Error(request, 400, "The report file is not available yet.");
             return Results.Json(new JsonObject { ["fileName"] = Store.Str(file, "fileName"), ["fileLocation"] = Location(request, "reportFiles", id) });
         });
 
@@ -35,10 +36,10 @@ public static class Reports
         secured.MapGet("/reports/{name}", (string name, HttpRequest request, Store store) =>
         {
             var user = ApiAuth.CurrentUser(request);
-            if ((store.Get("powerBIReports") as JsonObject)?[name] is not JsonObject report) return Offers.Error(request, 404, "The report does not exist.");
+            if ((store.Get("powerBIReports") as JsonObject)?[name] is not JsonObject report) return Error(request, 404, "The report does not exist.");
             var roles = Store.Prop(report, "roles") as JsonArray;
             if (roles is not null && !roles.Any(r => (string)r == Store.Str(user, "role")))
-                return Offers.Error(request, 403, "The report is not available to the user's role.");
+                return Error(request, 403, "The report is not available to the user's role.");
             var expiration = DateTime.UtcNow.AddMinutes((int?)Store.Prop(report, "tokenMinutes") ?? 60);
             var token = new JsonObject
             {

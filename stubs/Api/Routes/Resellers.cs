@@ -1,6 +1,7 @@
 // Stand-in: the portal API's routes for resellers, kept in the in-memory store.
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using static Api.ApiErrors;
 using System.Text.RegularExpressions;
 
 namespace Api.Routes;
@@ -147,14 +148,6 @@ public static class Resellers
     }
 
     private static readonly IResult JsonNull = Results.Text("null", "application/json");
-
-    /// <summary>An error answer with the body the Spa reads (ErrorResponseViewModel).</summary>
-    internal static IResult Error(HttpRequest request, int status, string description) => Results.Json(new JsonObject
-    {
-        ["CorrelationId"] = request.Headers["X-Correlation-Id"].ToString(),
-        ["Description"] = description,
-        ["Type"] = status switch { 404 => "EntityNotFoundException", 403 => "ForbiddenException", 409 => "ConflictException", _ => "ValidationException" },
-    }, statusCode: status);
 
     /// <summary>Renames the values of searchField and sortPropertyName that the Spa sends to the store's property names.</summary>
     internal static void Rename(HttpRequest request, params (string From, string To)[] names)

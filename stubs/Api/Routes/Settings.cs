@@ -192,11 +192,7 @@ public static class Settings
     }
 
     /// <summary>An error answer in the API's shape.</summary>
-    public static IResult Error(HttpRequest request, string description, int status = 400) => Results.Json(new JsonObject
-    {
-        ["CorrelationId"] = request.Headers["X-Correlation-Id"].ToString() is { Length: > 0 } id ? id : Guid.NewGuid().ToString(),
-        ["Description"] = description,
-    }, statusCode: status);
+    public static IResult Error(HttpRequest request, string description, int status = 400) => ApiErrors.Error(request, status, description);
 
     /// <summary>Stores the item under the id, replacing what was there; returns the stored copy.</summary>
     public static JsonObject Save(Store store, string collection, string id, JsonObject item)

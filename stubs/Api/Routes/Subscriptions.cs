@@ -3,6 +3,7 @@
 // subscription stand for the provider's differing copy (a conflict until it is synced).
 using System.Globalization;
 using System.Text.Json.Nodes;
+using static Api.ApiErrors;
 
 namespace Api.Routes;
 
@@ -585,10 +586,5 @@ public static class Subscriptions
 
     private static bool Is(JsonObject item, string name, string value) => string.Equals(Str(item, name), value, StringComparison.OrdinalIgnoreCase);
 
-    private static IResult NotFound(HttpRequest request, string what) => Results.Json(new JsonObject
-    {
-        ["CorrelationId"] = request.Headers["X-Correlation-Id"].ToString(),
-        ["Description"] = $"The {what} does not exist.",
-        ["Type"] = "EntityNotFoundException",
-    }, statusCode: 404);
+    private static IResult NotFound(HttpRequest request, string what) => Error(request, 404, $"The {what} does not exist.");
 }

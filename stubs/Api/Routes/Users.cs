@@ -1,5 +1,6 @@
 // Stand-in: user routes of the stand-in back end (the claims token that the Spa's IClaimsTokenService reads; portal users and their groups).
 using System.Text.Json.Nodes;
+using static Api.ApiErrors;
 
 namespace Api.Routes;
 
@@ -33,7 +34,7 @@ public static class Users
         // The users of the signed-in context, or of ?resellerId; searched by name or e-mail, optionally in one of ?groupIds.
         secured.MapGet("/Users", (HttpRequest request, Store store, string resellerId) =>
         {
-            if (Scope(store, request, resellerId, null) is not { } scope) return Resellers.Error(request, 403, "You may not see these users.");
+            if (Scope(store, request, resellerId, null) is not { } scope) return Error(request, 403, "You may not see these users.");
             var (role, contextId, _) = scope;
             var groupIds = request.Query["groupIds"].ToHashSet(StringComparer.OrdinalIgnoreCase);
             var users = store.List("users")
@@ -46,14 +47,14 @@ public static class Users
 
         secured.MapPost("/Users", (HttpRequest request, Store store, string resellerId, string customerId, JsonObject body) =>
         {
-            if (Scope(store, request, resellerId, customerId) is not { } scope) return Resellers.Error(request, 403, "You may not add users here.");
+            if (Scope(store, request, resellerId, customerId) is not { } scope) return Error(request, 403, "You may not add users here.");
             var (role, contextId, contextResellerId) = scope;
             var name = Store.Str(body, "fullName")?.Trim();
             var email = Store.Str(body, "email")?.Trim();
-            if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(email)) return Resellers.Error(request, 400, "The name and the e-mail are required.");
-            if (!System.Text.RegularExpressions.Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$")) return Resellers.Error(request, 400, $"'{email}' is not a valid e-mail.");
+            if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(email)) return Error(request, 400, "The name and the e-mail are required.");
+            if (!System.Text.RegularExpressions.Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$")) return Error(request, 400, $"'{email}' is not a valid e-mail.");
             if (store.List("users").Any(u => string.Equals(Store.Str(u, "email"), email, StringComparison.OrdinalIgnoreCase)))
-                return Resellers.Error(request, 409, $"A user with the e-mail {email} already exists.");
+                return Error(request, 409, $"A user with the e-mail {email} already exists.");
             var user = store.Add("users", new JsonObject
             {
                 ["name"] = name, ["email"] = email, ["role"] = role, ["contextId"] = contextId,
@@ -65,8 +66,8 @@ public static class Users
 
         secured.MapPut("/Users/{id}", (HttpRequest request, Store store, string id, JsonObject body) =>
         {
-            if (Visible(store, request, id) is not { } user) return Resellers.Error(request, 404, $"User {id} was not found.");
-            if (string.IsNullOrWhiteSpace(Store.Str(body, "fullName"))) return Resellers.Error(request, 400, "The name is required.");
+            if (Visible(store, request, id) is not { } user) return Error(request, 404, $"User {id} was not found.");
+            if (string.IsNullOrWhiteSpace(Store.Str(body, "fullName"))) return Error(request, 400, "The name is required.");
             var updated = store.Update("users", id, new JsonObject { ["name"] = Store.Str(body, "fullName").Trim(), ["groupIds"] = Groups(store, body) });
             Record(store, request, "UpdateUser", View(store, user), View(store, updated), updated);
             return Results.Json(View(store, updated));
@@ -74,9 +75,9 @@ public static class Users
 
         secured.MapDelete("/Users/{id}", (HttpRequest request, Store store, string id) =>
         {
-            if (Visible(store, request, id) is not { } user) return Resellers.Error(request, 404, $"User {id} was not found.");
+            if (Visible(store, request, id) is not { } user) return Error(request, 404, $"User {id} was not found.");
             if (string.Equals(id, Store.Str(ApiAuth.CurrentUser(request), "id"), StringComparison.OrdinalIgnoreCase))
-                return Resellers.Error(request, 400, "You can't delete your own user.");
+                return Error(request, 400, "You can't delete your own user.");
             store.Remove("users", id);
             Record(store, request, "DeleteUser", View(store, user), null, user);
             return Results.NoContent();
