@@ -161,8 +161,7 @@ public static class Alerts
     private static IResult AddReportFile(Store store, HttpRequest request, string reportType, string providerInstanceId,
         string[] header, IEnumerable<string[]> rows)
     {
-        static string Cell(string value) => value is null ? "" : value.IndexOfAny([',', '"', '\n']) < 0 ? value : $"\"{value.Replace("\"", "\"\"")}\"";
-        var csv = string.Join("\n", new[] { header }.Concat(rows).Select(r => string.Join(",", r.Select(Cell)))) + "\n";
+        var csv = Offers.Csv(header, rows, ",");
         var user = ApiAuth.CurrentUser(request);
         var role = Store.Str(user, "role");
         var file = Reports.AddReportFile(store, reportType, null, providerInstanceId, $"{reportType}-{DateTime.UtcNow:yyyyMMddHHmmss}.csv", csv,
