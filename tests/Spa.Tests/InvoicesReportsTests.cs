@@ -160,6 +160,24 @@ public class InvoicesReportsTests : PortalTestContext
 
     private static HttpContent JsonContent(object value) => System.Net.Http.Json.JsonContent.Create(value);
 
+    [Fact]
+    public void ATabLinkSwitchesTheReportOnTheSamePage()
+    {
+        SignIn("csp", "Reporting.View");
+        foreach (var (tab, route) in new[] { ("business", "business-report"), ("azureplan", "azure-plan-report") })
+        {
+            Http.Answer(HttpMethod.Get, $"/v1/reports/{route}", new { embedToken = tab, embedTokenExpiration = DateTime.UtcNow.AddHours(1), embedUrl = "u", reportId = Guid.NewGuid() });
+        }
+        GoTo("/Reporting?tab=business");
+        var page = Render<Reports>();
+        page.WaitForAssertion(() => Assert.Equal("business", JSInterop.VerifyInvoke("InitializePowerBIReport").Arguments[1]));
+
+        GoTo("/Reporting?tab=azureplan");
+
+        page.WaitForAssertion(() => Assert.Equal("azureplan", JSInterop.Invocations["InitializePowerBIReport"].Last().Arguments[1]));
+        Assert.Contains("active", page.FindAll(".nav-tabs a").Single(a => a.GetAttribute("href") == "Reporting?tab=azureplan").ClassName);
+    }
+
     [Theory]
     [InlineData(HttpStatusCode.OK)]
     [InlineData(HttpStatusCode.NotFound)]

@@ -84,6 +84,9 @@ public class TestHttpHandler : HttpMessageHandler
 
     public List<(HttpRequestMessage Request, string Body)> Requests { get; } = new();
 
+    /// <summary>How long each answer takes; above zero, the caller awaits it as it awaits the browser's fetch.</summary>
+    public TimeSpan Latency { get; set; }
+
     public void Answer(HttpMethod method, string path, Func<HttpRequestMessage, HttpResponseMessage> answer) =>
         answers[$"{method} {path}"] = answer;
 
@@ -99,6 +102,7 @@ public class TestHttpHandler : HttpMessageHandler
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
         var body = request.Content is null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
+        if (Latency > TimeSpan.Zero) await Task.Delay(Latency, cancellationToken);
         lock (Requests)
         {
             Requests.Add((request, body));

@@ -62,6 +62,17 @@ public class ResellersTests : PortalTestContext
     }
 
     [Fact]
+    public void AnUnknownResellerLeadsToTheNotFoundPage()
+    {
+        SignIn("CSP", "Reseller.View");
+        Http.Answer(HttpMethod.Get, $"/v1/Resellers/{ResellerId}", _ => new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("null") });
+
+        Render<Base>(parameters => parameters.Add(p => p.Id, ResellerId));
+
+        Assert.EndsWith("/PageNotFound", Services.GetRequiredService<NavigationManager>().Uri);
+    }
+
+    [Fact]
     public void ListShowsAndPagesResellersAndSendsTheSearch()
     {
         SignIn("CSP", "Reseller.View");

@@ -197,6 +197,31 @@ public class SubscriptionsTests : PortalTestContext
     }
 
     [Fact]
+    public void ASubscriptionOpenedFromTheListShowsOnTheCustomerPage()
+    {
+        SignInAs("Reseller", "Customer.View", "Subscription.View", "Subscription.Manage", "Order.View");
+        Http.Answer(Get, $"/v1/Customers/{CustomerId}", new { id = CustomerId, companyName = "Adatum" });
+        Http.Answer(Get, $"/v1/Customers/{CustomerId}/orders/active", Paged());
+        Http.Answer(Get, Subscriptions, Paged());
+        Http.Answer(Get, Subscription, Sub());
+        var navigation = Services.GetRequiredService<NavigationManager>();
+        navigation.NavigateTo($"/Customers/{CustomerId}/Subscriptions");
+        var page = Render<Spa.Pages.Customers.Base>(p => p.Add(x => x.Id, CustomerId.ToString()));
+        page.WaitForAssertion(() => Assert.Contains("Adatum", page.Markup));
+        Http.Latency = TimeSpan.FromMilliseconds(50);
+
+        // A link from the list: the router keeps the page and hands it the subscription's id before the page's own
+        // LocationChanged handler renders it again.
+        page.InvokeAsync(() =>
+        {
+            navigation.NavigateTo($"/Customers/{CustomerId}/Subscriptions/{SubscriptionId}/Subscription");
+            page.Render(p => p.Add(x => x.SubscriptionId, SubscriptionId.ToString()));
+        }).Wait();
+
+        page.WaitForAssertion(() => Assert.Contains("Microsoft 365 Business Basic", page.Find("#kt_sticky_subscription").TextContent));
+    }
+
+    [Fact]
     public void ManageShowsTheSubscriptionSavesAChangedQuantityAndListsItsAuditLog()
     {
         var manage = RenderManage();

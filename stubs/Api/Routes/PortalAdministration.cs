@@ -17,7 +17,7 @@ public static class PortalAdministration
         {
             var widget = store.Get("supportWidget") as JsonObject ?? new JsonObject();
             // A reseller's or customer's portal gets the script only when the widget is shared with them.
-            var access = Store.Str(ApiAuth.CurrentUser(request), "role") switch { "Reseller" => "resellerAccess", "Customer" => "customerAccess", _ => null };
+            var access = Store.Str(ApiAuth.CurrentUser(request) ?? new JsonObject(), "role") switch { "Reseller" => "resellerAccess", "Customer" => "customerAccess", _ => null };
             if (access != null && (bool?)Store.Prop(widget, access) != true) widget["scriptContent"] = "";
             return Results.Json(widget);
         });

@@ -33,8 +33,9 @@ public static class Resellers
                 .Select(r => (JsonNode)r).ToArray()));
         });
 
-        secured.MapGet("/Resellers/{id}", (HttpRequest request, Store store, string id) =>
-            Reseller(store, request, id, out var reseller) ?? Results.Json(reseller));
+        // An unknown reseller reads as null, as an unknown customer does, which the page takes to the not-found page.
+        secured.MapGet("/Resellers/{id}", (HttpRequest request, Store store, string id) => store.Find("resellers", id) is null
+            ? Results.Text("null", "application/json") : Reseller(store, request, id, out var reseller) ?? Results.Json(reseller));
 
         secured.MapPost("/Resellers", (HttpRequest request, Store store, JsonObject body) =>
         {

@@ -501,12 +501,13 @@ public static class Subscriptions
         : Store.Prop(s, "autoRenewSettings")?.DeepClone().AsObject()
             ?? new JsonObject { ["term"] = Term(store, s), ["billingFrequency"] = Frequency(store, s), ["quantity"] = Quantity(s) };
 
-    /// <summary>The offers the subscription can be upgraded to: dearer offers of the same instance and type.</summary>
+    /// <summary>The offers the subscription can be upgraded to: dearer offers of the same instance and type, add-ons only of add-ons.</summary>
     private static IEnumerable<JsonObject> Upgrades(Store store, JsonObject s)
     {
         var offer = OfferOf(store, s);
         return Status(s) != "Active" ? [] : store.List("offers").Where(o => Str(o, "isActive") != "false" && !Is(o, "id", Str(offer, "id"))
             && Is(o, "providerInstanceId", Str(offer, "providerInstanceId")) && OfferType(store, o) == OfferType(store, offer)
+            && Prerequisites(o).Count > 0 == Prerequisites(offer).Count > 0
             && ((decimal?)Store.Prop(o, "unitPrice") ?? 0) > ((decimal?)Store.Prop(offer, "unitPrice") ?? 0));
     }
 

@@ -5,6 +5,7 @@ using BaseRazorClassLibrary.Shared.ResourceFiles;
 using BaseRazorClassLibrary.Extensions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.Extensions.Localization;
 using Spa.Services;
 using Microsoft.JSInterop;
@@ -142,7 +143,19 @@ public class Catalogue : ComponentWithCancellationToken
     protected override async Task OnInitializedAsync()
     {
         tab = GetCurrentTab();
+        navigationManager.LocationChanged += OnLocationChanged;
         IsLoading = false;
+    }
+
+    private void OnLocationChanged(object? sender, LocationChangedEventArgs args)
+    {
+        InvokeAsync(() => { tab = GetCurrentTab(); StateHasChanged(); });
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        navigationManager.LocationChanged -= OnLocationChanged;
     }
 
     private string GetCurrentTab()

@@ -6,6 +6,7 @@ using BaseRazorClassLibrary.Shared.Layouts;
 using BaseRazorClassLibrary.Shared.ResourceFiles;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.Extensions.Localization;
 
 namespace Spa.Pages.Connectors;
@@ -140,9 +141,21 @@ public class Base : ComponentWithCancellationToken
         tabName = GetCurrentTab();
     }
 
+    private void OnLocationChanged(object? sender, LocationChangedEventArgs args)
+    {
+        InvokeAsync(() => { tabName = GetCurrentTab(); StateHasChanged(); });
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        navigationManager.LocationChanged -= OnLocationChanged;
+    }
+
     protected override async Task OnInitializedAsync()
     {
         isInitializing = true;
+        navigationManager.LocationChanged += OnLocationChanged;
         permissions = (await claimsTokenService.GetPermissions())!;
 
         var role = await claimsTokenService.GetUserRole();

@@ -196,7 +196,9 @@ namespace Spa.Pages.Customers
             // The tabs share this page: opening another subscription from the list keeps the page and changes SubscriptionId.
             if (customer != null && !string.IsNullOrWhiteSpace(SubscriptionId) && subscription?.Id.ToString() != SubscriptionId)
             {
+                isLoading = true;
                 subscription = await subscriptionsService.GetSubscriptionById(customer.Id, Guid.Parse(SubscriptionId), ComponentCancellationToken);
+                isLoading = false;
             }
         }
 

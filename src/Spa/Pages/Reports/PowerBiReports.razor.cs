@@ -35,6 +35,8 @@ namespace Spa.Pages.Reports
 
         private Timer? timer;
 
+        private string? loadedTab;
+
         private string role = null!;
 
         private bool IsLoading = true;
@@ -67,8 +69,10 @@ namespace Spa.Pages.Reports
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
         {
-            if (firstRender)
+            // The Reporting page keeps this component when its tab changes: embed again for a new CurrentTab.
+            if (firstRender || loadedTab != CurrentTab)
             {
+                loadedTab = CurrentTab;
                 await LoadReport();
             }
         }

@@ -136,7 +136,19 @@ namespace Spa.Pages.Reports
         {
             role = await claimsTokenService!.GetUserRole();
             tab = GetCurrentTab();
+            navigationManager!.LocationChanged += OnLocationChanged;
             IsLoading = false;
+        }
+
+        private void OnLocationChanged(object? sender, LocationChangedEventArgs args)
+        {
+            InvokeAsync(() => { tab = GetCurrentTab(); StateHasChanged(); });
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            navigationManager!.LocationChanged -= OnLocationChanged;
         }
 
         private string GetCurrentTab()

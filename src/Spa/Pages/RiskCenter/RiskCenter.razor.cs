@@ -2,6 +2,7 @@ using BaseRazorClassLibrary.Exceptions;
 using BaseRazorClassLibrary.Extensions;
 using BaseRazorClassLibrary.Services;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Routing;
 using System.Security.Claims;
 using BaseRazorClassLibrary.Enumerations;
 using Spa.Pages.Login;
@@ -51,10 +52,22 @@ public partial class RiskCenter : ComponentWithCancellationToken
         }
 
         tab = GetCurrentTab();
+        navigationManager.LocationChanged += OnLocationChanged;
 
         userCanViewAzurePartial = userCanViewPecPartial = permissions.Contains("Subscription.View");
 
         IsLoading = false;
+    }
+
+    private void OnLocationChanged(object? sender, LocationChangedEventArgs args)
+    {
+        InvokeAsync(() => { tab = GetCurrentTab(); StateHasChanged(); });
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        navigationManager.LocationChanged -= OnLocationChanged;
     }
 
     private string GetCurrentTab()

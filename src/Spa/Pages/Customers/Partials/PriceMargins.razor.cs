@@ -102,7 +102,7 @@ public partial class PriceMargins : ComponentWithCancellationToken
                 if (result.IsSuccessStatusCode)
                 {
                     isEditingMargins = false;
-                    editContext = new EditContext(ProviderCustomer);
+                    OnInitialized();
 
                     successResponse = localizer[nameof(Resources.SuccessEditingMargins)];
                     showSuccessMessage = true;
@@ -161,7 +161,7 @@ public partial class PriceMargins : ComponentWithCancellationToken
         ProviderCustomer.Margin = originalPriceMargin;
         ProviderCustomer.OfferTypeMargins = originalOfferTypeMargins;
 
-        editContext = new EditContext(ProviderCustomer);
+        OnInitialized();
         isEditingMargins = false;
     }
 

@@ -71,7 +71,7 @@ namespace Spa.Pages.Customers.Partials
             builder.AddComponentParameter(24, "ButtonCss", "btn btn-light me-2");
             builder.AddComponentParameter(25, "ButtonDisabled", requestingCustomerRecreationOnProvider);
             builder.AddComponentParameter(26, "ConfirmationMessage", localizer["AreYouSureYouWantToCancel"].Value);
-            builder.AddComponentParameter(27, "ConfirmationYesAction", EventCallback.Factory.Create(this, () => { ParentPage.ShowRetryCustomerCreation = false; }));
+            builder.AddComponentParameter(27, "ConfirmationYesAction", EventCallback.Factory.Create(this, () => { ParentPage.ShowRetryCustomerCreation = false; ParentPage.RefreshState(); }));
             builder.AddComponentParameter(28, "IconType", IconType.Warning);
             builder.AddAttribute(29, "ChildContent", (RenderFragment)(content => content.AddContent(30, localizer["Cancel"].Value)));
             builder.CloseComponent();
