@@ -7,6 +7,7 @@ using Blazored.LocalStorage;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+using Microsoft.Extensions.Localization;
 using Spa;
 using Spa.Extensions;
 using Spa.MessageHandlers;
@@ -38,6 +39,7 @@ public partial class Program
         services.AddScoped<IAuthorizationHandler, ClaimsTokenHandler>();
         services.AddScoped<IAuthorizationHandler, MFAEnabledHandler>();
         services.AddBlazoredLocalStorage();
+        services.AddSingleton<IStringLocalizerFactory, CaseInsensitiveStringLocalizerFactory>();
         services.AddLocalization();
 
         services.AddScoped<IClaimsTokenService, ClaimsTokenService>();

@@ -74,7 +74,7 @@ public class SubscriptionsTests : PortalTestContext
     {
         var list = RenderList("Reseller");
 
-        Assert.Equal(["Teams for support", "Create", "InProgress", "4"],
+        Assert.Equal(["Teams for support", "Create", "In progress", "4"],
             list.FindAll("#kt_subscriptions_list table")[0].QuerySelectorAll("tbody td:not(:nth-child(4))").Select(td => td.TextContent.Trim()));
         Assert.Contains("Microsoft 365 Business Basic", list.Markup);
         Assert.Equal($"/Customers/{CustomerId}/Subscriptions/{SubscriptionId}/Subscription", list.Find("td a[href$=Subscription]").GetAttribute("href"));
