@@ -56,7 +56,7 @@ public class RiskCenterTests : PortalTestContext
         page.Find(".modal.show .btn-primary").Click();
 
         page.WaitForAssertion(() => Assert.Equal("{\"resolution\":\"Dismissed\"}", Http.To($"/v1/Alerts/{AlertId}/Resolution").Single().Body));
-        page.WaitForAssertion(() => Assert.Contains("Alert resolution updated successfully", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("resolution was updated.", page.Markup));
         Assert.Equal(2, Http.To("/v1/Alerts").Count());
     }
 
@@ -102,7 +102,7 @@ public class RiskCenterTests : PortalTestContext
         page.Find(".card-toolbar button").Click();
         page.Find(".modal.show .btn-primary").Click();
 
-        page.WaitForAssertion(() => Assert.Contains("Create alerts report success", page.Markup));
+        page.WaitForAssertion(() => Assert.Contains("The alerts report was requested.", page.Markup));
         var fetched = HttpUtility.ParseQueryString(Http.To("/v1/Alerts").Last().Request.RequestUri.Query);
         var exported = HttpUtility.ParseQueryString(Http.To("/v1/Alerts/Export").Single().Request.RequestUri.Query);
         foreach (var query in new[] { fetched, exported })
@@ -128,12 +128,12 @@ public class RiskCenterTests : PortalTestContext
         page.Find(".modal.show .btn-primary").Click();
 
         page.WaitForAssertion(() => Assert.Contains("corr-409", page.Markup));
-        Assert.Contains("Error updating alert resolution", page.Markup);
+        Assert.Contains("resolution could not be updated.", page.Markup);
     }
 
     [Theory]
-    [InlineData(HttpStatusCode.OK, "Create outdated subscription consumptions report success")]
-    [InlineData(HttpStatusCode.BadRequest, "Error outdated subscription consumptions report file")]
+    [InlineData(HttpStatusCode.OK, "The report of outdated consumptions was requested.")]
+    [InlineData(HttpStatusCode.BadRequest, "The report of outdated consumptions could not be requested.")]
     public void AzureTabListsTheOutdatedConsumptionsAndExportsThemForTheChosenInstance(HttpStatusCode status, string message)
     {
         var instanceId = Guid.NewGuid();
