@@ -93,6 +93,7 @@ namespace Spa.Pages.Reports
 
                 bool shouldDisplayTabs = reportsWithPowerBITabs.Contains(CurrentTab);
                 await JSRuntime!.InvokeVoidAsync("InitializePowerBIReport", "#reportContainer", report.EmbedToken, report.EmbedUrl, report.ReportId, report.DatasetId, shouldDisplayTabs);
+                timer?.Dispose();
                 timer = new Timer(async (state) => { await LoadReport(); }, null, report.EmbedTokenExpiration - DateTime.UtcNow, Timeout.InfiniteTimeSpan);
             }
 
