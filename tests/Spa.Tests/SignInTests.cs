@@ -54,6 +54,16 @@ public class SignInTests : PortalTestContext
         Assert.Empty(Http.Requests);
     }
 
+    [Fact]
+    public void SignOutLeavesNoClaimsTokenWhenItComesBack()
+    {
+        // The sign-out reads the user once more and may store the token again before it leaves for the identity platform.
+        ComponentFactories.AddStub<RemoteAuthenticatorView>();
+        Render<Spa.Pages.Authentication>(p => p.Add(x => x.Action, "logout-callback"));
+
+        Assert.Equal("claimsToken", JSInterop.VerifyInvoke("localStorage.removeItem").Arguments.Single());
+    }
+
     [Theory]
     [InlineData(true, HttpStatusCode.OK, true)]
     [InlineData(true, HttpStatusCode.InternalServerError, false)]

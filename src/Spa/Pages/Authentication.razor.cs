@@ -40,6 +40,11 @@ public class Authentication : ComponentBase
         {
             return;
         }
+        // The sign-out reads the user once more, which may store the claims token again: it is removed when the sign-out comes back too.
+        if (RemoteAuthenticationActions.IsAction(RemoteAuthenticationActions.LogOutCallback, Action))
+        {
+            await claimsTokenService.UnsetUserClaimsToken();
+        }
         if (RemoteAuthenticationActions.IsAction(RemoteAuthenticationActions.LogOut, Action))
         {
             await claimsTokenService.UnsetUserClaimsToken();
