@@ -222,6 +222,27 @@ public class SubscriptionsTests : PortalTestContext
     }
 
     [Fact]
+    public void BackFromAnUpgradeTheSubscriptionPageShowsTheStoredQuantity()
+    {
+        SignInAs("Reseller", "Customer.View", "Subscription.View", "Subscription.Manage");
+        Http.Answer(Get, $"/v1/Customers/{CustomerId}", new { id = CustomerId, companyName = "Adatum" });
+        Http.Answer(Get, Subscription, Sub());
+        var navigation = Services.GetRequiredService<NavigationManager>();
+        navigation.NavigateTo($"/Customers/{CustomerId}/Subscriptions/{SubscriptionId}/Subscription");
+        var page = Render<Spa.Pages.Customers.Base>(p => p.Add(x => x.Id, CustomerId.ToString()).Add(x => x.SubscriptionId, SubscriptionId.ToString()));
+        page.WaitForAssertion(() => Assert.Equal("25", page.Find(Quantity).GetAttribute("value")));
+        navigation.NavigateTo($"/Customers/{CustomerId}/Subscriptions/{SubscriptionId}/Upgrade");
+        var upgraded = Sub();
+        upgraded.Quantity = 22;
+        Http.Answer(Get, Subscription, upgraded);
+
+        // The router keeps the page and its parameters: only the location says that it is back on the subscription.
+        navigation.NavigateTo($"/Customers/{CustomerId}/Subscriptions/{SubscriptionId}/Subscription");
+
+        page.WaitForAssertion(() => Assert.Equal("22", page.Find(Quantity).GetAttribute("value")));
+    }
+
+    [Fact]
     public void ManageShowsTheSubscriptionSavesAChangedQuantityAndListsItsAuditLog()
     {
         var manage = RenderManage();

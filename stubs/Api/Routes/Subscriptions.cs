@@ -160,7 +160,10 @@ public static class Subscriptions
                 if (destination is not null && !Is(destination, "offerId", Str(target, "id"))) return "The destination subscription is not of that offer.";
                 if (destination is not null)
                 {
-                    store.Update("subscriptions", Str(destination, "id"), new JsonObject { ["quantity"] = Quantity(destination) + quantity });
+                    store.Update("subscriptions", Str(destination, "id"), new JsonObject
+                    {
+                        ["quantity"] = Quantity(destination) + quantity, ["autoRenewSettings"] = RenewalMoved(destination, quantity),
+                    });
                 }
                 else
                 {
@@ -168,7 +171,11 @@ public static class Subscriptions
                         Str(body, "billingFrequency") ?? Frequencies(target, Term(store, target))[0],
                         true, Resellers(store, s), "Upgrade");
                 }
-                return new JsonObject { ["quantity"] = Quantity(s) - quantity, ["status"] = quantity == Quantity(s) ? "Deleted" : Status(s) };
+                return new JsonObject
+                {
+                    ["quantity"] = Quantity(s) - quantity, ["status"] = quantity == Quantity(s) ? "Deleted" : Status(s),
+                    ["autoRenewSettings"] = RenewalMoved(s, -quantity),
+                };
             }));
 
         secured.MapGet(One + "/Migrate/eligible-offers", (string customerId, string id, HttpRequest request, Store store) =>
@@ -495,6 +502,14 @@ public static class Subscriptions
         ["nextBillingFrequency"] = Frequency(store, s),
         ["autoRenewEnabled"] = Str(s, "autoRenew") == "true",
     };
+
+    /// <summary>The stored renewal settings with the seats an upgrade moves in or out; null when none are stored.</summary>
+    private static JsonObject RenewalMoved(JsonObject s, int seats)
+    {
+        if (Store.Prop(s, "autoRenewSettings")?.DeepClone() is not JsonObject renewal) return null;
+        renewal["quantity"] = Math.Max(((int?)Store.Prop(renewal, "quantity") ?? Quantity(s)) + seats, 0);
+        return renewal;
+    }
 
     private static JsonObject RenewSettings(Store store, JsonObject s) =>
         Str(s, "autoRenew") != "true" ? null

@@ -196,10 +196,16 @@ namespace Spa.Pages.Customers
             // The tabs share this page: opening another subscription from the list keeps the page and changes SubscriptionId.
             if (customer != null && !string.IsNullOrWhiteSpace(SubscriptionId) && subscription?.Id.ToString() != SubscriptionId)
             {
-                isLoading = true;
-                subscription = await subscriptionsService.GetSubscriptionById(customer.Id, Guid.Parse(SubscriptionId), ComponentCancellationToken);
-                isLoading = false;
+                await LoadSubscription();
             }
+        }
+
+        async Task LoadSubscription()
+        {
+            isLoading = true;
+            RefreshState();
+            subscription = await subscriptionsService.GetSubscriptionById(customer.Id, Guid.Parse(SubscriptionId), ComponentCancellationToken);
+            isLoading = false;
         }
 
         public override void Dispose()
@@ -531,6 +537,11 @@ namespace Spa.Pages.Customers
             InvokeAsync(async () =>
             {
                 await Task.Delay(1);
+                // Back on a subscription from another of its tabs (an upgrade, the list): show it as it is stored now.
+                if (GetCurrentTab() == "Subscription" && !isLoading)
+                {
+                    await LoadSubscription();
+                }
                 RefreshState();
             });
         }
