@@ -1,5 +1,6 @@
 using BaseRazorClassLibrary.Enumerations;
 using BaseRazorClassLibrary.ViewModels.Customers;
+using BaseRazorClassLibrary.ViewModels.Resellers;
 using Bunit;
 
 namespace Spa.Tests;
@@ -42,5 +43,23 @@ public class TextsTests : PortalTestContext
         customers.FindAll(".menu-link").Single(a => a.TextContent == "Delete").Click();
         customers.WaitForAssertion(() => Assert.Equal("Are you sure you want to delete the customer Adatum Corporation?",
             customers.Find(".modal-body p").TextContent));
+    }
+
+    [Fact]
+    public void DomainHintsSayWhetherTheNameIsADomainAndTheMarginLabelSaysOverTheErpPrice()
+    {
+        SignIn("CSP", "Reseller.Manage", "InvoiceSettings.View", "InvoiceSettings.Manage");
+        var settings = Render<Spa.Pages.Resellers.Partials.PortalSettings>(p => p.Add(x => x.Reseller, new ResellerViewModel { Id = Guid.NewGuid() }));
+
+        settings.WaitForElement("input.form-control").Change("ze-no-dot");
+        Assert.Contains(settings.FindAll(".fv-help-block"), hint => hint.TextContent == "This is not a valid domain name.");
+        settings.Find("input.form-control").Change("ze-example.com");
+        Assert.Equal("This is a valid domain name.", settings.Find(".fv-help-block.text-success").TextContent);
+
+        Http.Answer(HttpMethod.Get, "/v1/PortalAdministration/InvoiceSettings", new { markupLimit = false, discountLimit = false, rIsMarginOverERP = false });
+        Http.Answer(HttpMethod.Get, "/v1/Providers", Array.Empty<object>());
+        var invoicing = Render<Spa.Pages.Settings.Partials.Invoicing.Details>();
+
+        invoicing.WaitForAssertion(() => Assert.Contains(invoicing.FindAll(".form-label"), label => label.TextContent == "Margins over the ERP price"));
     }
 }
