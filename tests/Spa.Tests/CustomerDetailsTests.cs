@@ -81,13 +81,14 @@ public class CustomerDetailsTests : PortalTestContext
     [Theory]
     [InlineData("Yes", true)]
     [InlineData("No", false)]
-    public void AccountEditSavesTheChangedFieldAndAsksToRetryFailedCreations(string answer, bool retry)
+    public void AccountEditSavesTheChangedFieldsShowsThemAndAsksToRetryFailedCreations(string answer, bool retry)
     {
         Http.Answer(HttpMethod.Patch, $"/v1/Customers/{Id}/account-info", Customer);
         var page = Open("Account");
 
         Click(page, T("Edit"));
-        page.WaitForAssertion(() => page.Find(".modal form input.form-control").Change("Adatum Holdings"));
+        page.WaitForAssertion(() => page.Find("input[name='CustomerToEdit.CompanyName']").Change("Adatum Holdings"));
+        page.Find("input[name='CustomerToEdit.City']").Change("Porto");
         page.Find(".modal form").Submit();
         Click(page, T(answer), ".swal2-actions button");
 
@@ -95,6 +96,14 @@ public class CustomerDetailsTests : PortalTestContext
         var sent = JsonDocument.Parse(Sent(HttpMethod.Patch, $"/v1/Customers/{Id}/account-info")).RootElement;
         Assert.Equal("Adatum Holdings", sent.GetProperty("customer").GetProperty("companyName").GetString());
         Assert.Equal(retry, sent.GetProperty("retryFailedProviderCustomersFromCompanyInfo").GetBoolean());
+
+        // The card and the next Edit show what was saved, so a second save does not send the old values back.
+        Click(page, T("Ok"));
+        page.WaitForAssertion(() => Assert.Contains("Adatum Holdings", page.Find(".card").TextContent));
+        Assert.Contains("Porto", page.Find(".card").TextContent);
+        Click(page, T("Edit"));
+        page.WaitForAssertion(() => Assert.Equal("Porto", page.Find("input[name='CustomerToEdit.City']").GetAttribute("value")));
+        Assert.Equal("Adatum Holdings", page.Find("input[name='CustomerToEdit.CompanyName']").GetAttribute("value"));
     }
 
     [Fact]

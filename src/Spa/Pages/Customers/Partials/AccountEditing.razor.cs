@@ -382,6 +382,8 @@ namespace Spa.Pages.Customers.Partials
                 {
                     if (response.IsSuccessStatusCode)
                     {
+                        UpdateCustomerValues();
+
                         SetCustomerToEditToOriginalValues();
 
                         ResetEditContext();
@@ -500,6 +502,23 @@ namespace Spa.Pages.Customers.Partials
                 Email = new string(Customer.Email),
                 Phone = new string(Customer.Phone)
             };
+        }
+
+        public void UpdateCustomerValues()
+        {
+            Customer.CompanyName = new string(CustomerToEdit.CompanyName);
+            Customer.AddressLine1 = new string(CustomerToEdit.AddressLine1);
+            Customer.AddressLine2 = new string(CustomerToEdit.AddressLine2);
+            Customer.City = new string(CustomerToEdit.City);
+            Customer.State = new string(CustomerToEdit.State);
+            Customer.Country = new string(CustomerToEdit.Country);
+            Customer.Zip = new string(CustomerToEdit.Zip);
+            Customer.TaxId = new string(CustomerToEdit.TaxId);
+            Customer.FirstName = new string(CustomerToEdit.FirstName);
+            Customer.MiddleName = new string(CustomerToEdit.MiddleName);
+            Customer.LastName = new string(CustomerToEdit.LastName);
+            Customer.Email = new string(CustomerToEdit.Email);
+            Customer.Phone = new string(CustomerToEdit.Phone);
         }
 
         public void ResetEditContext()
