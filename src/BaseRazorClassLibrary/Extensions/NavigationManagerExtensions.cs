@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.WebUtilities;
+using System.Globalization;
 
 namespace BaseRazorClassLibrary.Extensions;
 
@@ -28,7 +29,7 @@ public static class NavigationManagerExtensions
                 return true;
             }
 
-            if (typeof(T) == typeof(decimal) && decimal.TryParse(text, out var decimalValue))
+            if (typeof(T) == typeof(decimal) && decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out var decimalValue))
             {
                 value = (T)(object)decimalValue;
                 return true;
