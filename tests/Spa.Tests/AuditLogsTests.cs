@@ -97,7 +97,9 @@ public class AuditLogsTests : PortalTestContext
     [InlineData("{\"L\":[1]}", "{\"L\":[1,2]}", "{L[Element 1:1>1,Element 2:>2]}")]
     [InlineData("{\"S\":{\"Name\":\"Active\"}}", "{\"S\":{\"Name\":\"Suspended\"}}", "{S:Active>Suspended}")]
     [InlineData("{\"D\":\"{\\\"X\\\":1}\"}", "{\"D\":\"{\\\"X\\\":2}\"}", "{D{X:1>2}}")]
-    [InlineData("{\"A\":\"x\"}", "{\"A\":{\"B\":1}}", "{A{B:>1}}")]
+    [InlineData("{\"A\":\"x\"}", "{\"A\":{\"B\":1}}", "{A:x>{\n  \"B\": 1\n}}")]
+    [InlineData("{\"A\":1}", "{\"A\":1.5}", "{A:1>1.5}")]
+    [InlineData("{\"A\":null}", "{\"A\":{\"B\":1}}", "{A{B:>1}}")]
     public void HelperComparesObjectsArraysAndPrimitives(string oldValues, string newValues, string expected)
     {
         static string Describe(AuditLogChange change) => change switch

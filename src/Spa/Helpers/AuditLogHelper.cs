@@ -53,10 +53,30 @@ public class AuditLogHelper
     {
         var relevantToken = newToken ?? oldToken;
 
+        if (relevantToken == null)
+        {
+            return new AuditLogPrimitive()
+            {
+                Name = "",
+                PreviousValue = "",
+                NewValue = "",
+            };
+        }
+
         // Edge-case: If Values are different types, treat them as primitives completely changing
         if (oldToken != null && newToken != null && oldToken.Type != newToken.Type)
         {
-            return CalculateChange(null, newToken);
+            if (oldToken.Type == JTokenType.Null)
+            {
+                return CalculateChange(null, newToken);
+            }
+
+            return new AuditLogPrimitive()
+            {
+                Name = HumanizePascalCase(relevantToken.Path),
+                PreviousValue = oldToken.ToString(),
+                NewValue = newToken.ToString(),
+            };
         }
 
         if (relevantToken != null && relevantToken.Type == JTokenType.Object)
@@ -93,8 +113,8 @@ public class AuditLogHelper
             }
 
             // Enumerate through any properties added or modified
-            var oldKeys = oldObject?.Properties().Select(p => p.Path) ?? Enumerable.Empty<string>();
-            var newKeys = newObject?.Properties().Select(p => p.Path) ?? Enumerable.Empty<string>();
+            var oldKeys = oldObject?.Properties().Select(p => p.Name) ?? Enumerable.Empty<string>();
+            var newKeys = newObject?.Properties().Select(p => p.Name) ?? Enumerable.Empty<string>();
             var allKeys = oldKeys.Union(newKeys);
 
             foreach (var key in allKeys)
