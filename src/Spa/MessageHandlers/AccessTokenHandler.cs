@@ -18,7 +18,9 @@ namespace Spa.MessageHandlers
             _tokenProvider = tokenProvider;
             _configuration = configuration;
 
-            ConfigureHandler(new[] { configuration["ApiUrl"] });
+            ConfigureHandler(
+                authorizedUrls: new[] { configuration["ApiUrl"] },
+                scopes: new[] { configuration["ApiAccessScope"] });
         }
 
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
