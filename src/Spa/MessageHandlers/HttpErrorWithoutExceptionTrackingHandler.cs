@@ -28,7 +28,7 @@ namespace Spa.MessageHandlers
                 response = await base.SendAsync(request, cancellationToken);
                 wasErrorHandled = await HttpErrorHelper.HandleError(response, _navigationManager, _httpErrorDisplayService);
             }
-            catch (Exception)
+            catch (Exception) when (!cancellationToken.IsCancellationRequested)
             {
                 HttpErrorHelper.RedirectToServiceErrorPage(request, _navigationManager, _httpErrorDisplayService);
                 wasErrorHandled = true;
