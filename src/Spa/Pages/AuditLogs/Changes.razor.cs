@@ -34,6 +34,7 @@ public partial class Changes
         if (AuditLog is null)
         {
             navigationManager.NavigateTo("/ServiceError", false);
+            return;
         }
         if (AuditLog.OldValues is null)
         {
