@@ -91,7 +91,7 @@ namespace Spa.Pages.Customers
             }
             else
             {
-                if (string.IsNullOrEmpty(errorMessage))
+                if (string.IsNullOrEmpty(errorMessage) && providerInstance is not null)
                 {
                     RenderProviderHeader(builder);
                 }
@@ -337,26 +337,36 @@ namespace Spa.Pages.Customers
 
             isSubmitting = true;
 
-            var response = await CustomersService.AddDirectRelationship(providerCustomer, _customerIdGuid, ComponentCancellationToken);
-
-            if (response is not null && response.Content is not null)
+            try
             {
-                if (response.IsSuccessStatusCode)
-                {
-                    showModalSuccessMessage = true;
-                    modalSuccessMessage = localizer["DirectRelationshipSubmittedSuccessfully"];
-                }
-                else
-                {
-                    var errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                var response = await CustomersService.AddDirectRelationship(providerCustomer, _customerIdGuid, ComponentCancellationToken);
 
-                    showModalErrorMessage = true;
-                    modalErrorMessage = errorResponse?.Description;
-                    modalCorrelationId = errorResponse?.CorrelationId;
+                if (response is not null && response.Content is not null)
+                {
+                    if (response.IsSuccessStatusCode)
+                    {
+                        showModalSuccessMessage = true;
+                        modalSuccessMessage = localizer["DirectRelationshipSubmittedSuccessfully"];
+                    }
+                    else
+                    {
+                        var errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+
+                        showModalErrorMessage = true;
+                        modalErrorMessage = errorResponse?.Description;
+                        modalCorrelationId = errorResponse?.CorrelationId;
+                    }
                 }
             }
-
-            isSubmitting = false;
+            catch (Exception exception)
+            {
+                showModalErrorMessage = true;
+                modalErrorMessage = exception.Message;
+            }
+            finally
+            {
+                isSubmitting = false;
+            }
         }
     }
 }
