@@ -182,6 +182,7 @@ namespace Spa.Pages.Customers
                 {
                     errorResponse = new ErrorResponseViewModel { LocalizedDescription = localizer["ErrorRetreivingCustomerInfo"], CorrelationId = string.Empty };
                     await TelemetryService.TrackException("Error retreiving customer.", ex, LogEventLevel.Fatal);
+                    isLoading = false;
 
                 }
             }
@@ -229,6 +230,15 @@ namespace Spa.Pages.Customers
                 builder.OpenComponent<LoadingSpinner>(4);
                 builder.CloseComponent();
                 builder.CloseElement();
+                builder.CloseElement();
+                return;
+            }
+
+            if (errorResponse != null)
+            {
+                builder.OpenElement(85, "div");
+                builder.AddAttribute(86, "class", "container-center");
+                builder.AddContent(87, errorResponse.LocalizedDescription);
                 builder.CloseElement();
                 return;
             }
