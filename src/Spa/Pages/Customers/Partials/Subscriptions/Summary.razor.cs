@@ -83,7 +83,7 @@ public class Summary : ComponentWithCancellationToken
             RenderOfferHeader(builder);
             builder.AddMarkupContent(43, "<div class=\"separator separator-dashed mb-7\"></div>");
 
-            if (providerInstance.Provider.Name.Equals("Microsoft") && Subscription.Offer.OfferType.Equals(OfferType.AzurePlan))
+            if (providerInstance != null && providerInstance.Provider.Name.Equals("Microsoft") && Subscription.Offer.OfferType.Equals(OfferType.AzurePlan))
             {
                 RenderAzurePlanSummary(builder);
             }
@@ -283,8 +283,8 @@ public class Summary : ComponentWithCancellationToken
     {
         editableFields = SubscriptionEditableFields.GetSubscriptionEditableFieldsByOfferType(Subscription.Offer.OfferType);
         providerInstance = await providersService.GetProviderInstanceById(Subscription.ProviderInstanceId, ComponentCancellationToken);
-        isInitializing = false;
         userRole = UserRole.FromName(await claimsTokenService.GetUserRole());
+        isInitializing = false;
     }
 
     private async Task OpenCancelModal()
