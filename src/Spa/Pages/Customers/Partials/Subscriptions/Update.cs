@@ -259,6 +259,10 @@ public class Update : ComponentWithCancellationToken
     private void SetDefaultValues()
     {
         Subscription = SubscriptionBaseInfoViewModel.CreateNew(ParentPage.Subscription);
+        editContext = new EditContext(Subscription);
+        messageStore = new ValidationMessageStore(editContext);
+        editContext.OnValidationRequested += CustomValidations;
+        editContext.OnFieldChanged += OnFormUpdate;
     }
 
     /// <summary>
@@ -558,6 +562,7 @@ public class Update : ComponentWithCancellationToken
         showConfirmMessage = false;
         showErrorMessage = false;
         showSuccessMessage = false;
+        isToPerformUpdate = true;
         isSubmitting = true;
 
         ParentPage.UpdatingChanged();
