@@ -157,6 +157,7 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
                         else
                         {
                             formBuilder.OpenElement(52, "button");
+                            formBuilder.AddAttribute(53, "type", "button");
                             formBuilder.AddAttribute(53, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => { showAssociatedResellerForm = false; }));
                             formBuilder.AddAttribute(54, "class", "btn btn-light me-3");
                             formBuilder.AddContent(55, localizer["Cancel"].Value);
