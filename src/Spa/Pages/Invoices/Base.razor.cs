@@ -497,31 +497,42 @@ public class Base : ComponentWithCancellationToken
     private async Task DownloadInvoiceLineItemsFile(Guid invoiceId, string invoiceType, DateTime invoiceDate)
     {
         invoicesWithRequestBeingSubmitted.Add(invoiceId);
-        var response = await invoicesService.DownloadInvoiceLineItemsFile(invoiceId, ResellerId, CustomerId, ComponentCancellationToken);
-
-        if (response.IsSuccessStatusCode)
+        try
         {
-            var fileUrl = await response.Content.ReadFromJsonAsync<InvoiceLineItemsFileViewModel>();
+            var response = await invoicesService.DownloadInvoiceLineItemsFile(invoiceId, ResellerId, CustomerId, ComponentCancellationToken);
 
-            if (!string.IsNullOrWhiteSpace(fileUrl!.Location))
+            if (response.IsSuccessStatusCode)
             {
-                var stream = await httpClientFactory.CreateClient("ExternalFilesClient")
-                        .GetStreamAsync(fileUrl!.Location, ComponentCancellationToken);
+                var fileUrl = await response.Content.ReadFromJsonAsync<InvoiceLineItemsFileViewModel>();
 
-                using var streamRef = new DotNetStreamReference(stream: stream);
-                await jsRuntime.InvokeVoidAsync("triggerFileDownloadWithRename", InvoiceLineItemsFileViewModel.GetFileName(invoiceType, invoiceDate), streamRef);
+                if (!string.IsNullOrWhiteSpace(fileUrl!.Location))
+                {
+                    var stream = await httpClientFactory.CreateClient("ExternalFilesClient")
+                            .GetStreamAsync(fileUrl!.Location, ComponentCancellationToken);
+
+                    using var streamRef = new DotNetStreamReference(stream: stream);
+                    await jsRuntime.InvokeVoidAsync("triggerFileDownloadWithRename", InvoiceLineItemsFileViewModel.GetFileName(invoiceType, invoiceDate), streamRef);
+                }
+            }
+            else
+            {
+                //Handle reading errors
+                var error = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+
+                errorResponse = error!;
+                errorResponse.LocalizedDescription = localizer["ErrorDownloadingInvoiceLineItemsFile"];
+                showErrorMessage = true;
             }
         }
-        else
+        catch (Exception) when (!ComponentCancellationToken.IsCancellationRequested)
         {
-            //Handle reading errors
-            var error = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-
-            errorResponse = error!;
-            errorResponse.LocalizedDescription = localizer["ErrorDownloadingInvoiceLineItemsFile"];
+            errorResponse = new ErrorResponseViewModel { LocalizedDescription = localizer["ErrorDownloadingInvoiceLineItemsFile"] };
             showErrorMessage = true;
         }
-        invoicesWithRequestBeingSubmitted.Remove(invoiceId);
+        finally
+        {
+            invoicesWithRequestBeingSubmitted.Remove(invoiceId);
+        }
     }
     private ProviderInstanceViewModel? SelectDefaultProviderInstance(List<ProviderInstanceViewModel> providerInstances, string defaultProviderInstanceName)
     {
