@@ -238,9 +238,10 @@ public partial class List : ComponentWithCancellationToken, IDisposable
         if (Customer != null)
         {
             string deploymentNameWithinBaseUri = string.Empty;
-            if (!(NavigationManager.ToBaseRelativePath(NavigationManager.Uri)).Equals("Offers"))
+            var relativePath = NavigationManager.ToBaseRelativePath(NavigationManager.Uri).Split('?', '#')[0];
+            if (!relativePath.Equals("Offers"))
             {
-                var deploymentNameSplit = NavigationManager.ToBaseRelativePath(NavigationManager.Uri).Split("/Customer");
+                var deploymentNameSplit = relativePath.Split("/Customer");
                 deploymentNameWithinBaseUri = deploymentNameSplit[0].StartsWith("Customer") ? string.Empty : deploymentNameSplit[0];
             }
 
