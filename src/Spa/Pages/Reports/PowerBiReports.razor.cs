@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Routing;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
+using System.Collections.Concurrent;
 using Spa.Services;
 using Spa.ViewModels.Reports;
 
@@ -46,7 +47,7 @@ namespace Spa.Pages.Reports
             AzurePlanTabName
         };
 
-        private static IDictionary<string, PowerBIReport> cachedPowerBIReports = new Dictionary<string, PowerBIReport>();
+        private static IDictionary<string, PowerBIReport> cachedPowerBIReports = new ConcurrentDictionary<string, PowerBIReport>();
 
         [Parameter]
         public string? CurrentTab { get; set; }
@@ -131,7 +132,10 @@ namespace Spa.Pages.Reports
                     report = await powerBIService!.GetBusinessReport(ComponentCancellationToken);
                     break;
             }
-            cachedPowerBIReports.Add(CurrentTab, report);
+            if (report != null)
+            {
+                cachedPowerBIReports[CurrentTab] = report;
+            }
             return report;
         }
 
