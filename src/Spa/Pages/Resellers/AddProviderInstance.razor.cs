@@ -236,7 +236,15 @@ public class AddProviderInstance : ComponentWithCancellationToken
     {
         await ValidateUserPermissions();
         SetupGuids();
+        if (this.resellerIdGuid == null)
+        {
+            return;
+        }
         await SetupModels();
+        if (this.providerInstance == null)
+        {
+            return;
+        }
         this.isInitializing = false;
     }
     private async Task ValidateUserPermissions()
