@@ -38,9 +38,9 @@ public partial class Administration
 
         if (IsCspWithPermission("EmailDigests.Manage"))
         {
-            builder.OpenElement(8, "Spa.Pages.Settings.Partials.EmailDigests.Details");
-            builder.AddAttribute(9, "ResellerId", Reseller.Id);
-            builder.CloseElement();
+            builder.OpenComponent<Spa.Pages.Settings.Partials.AlertsNotifications.EmailDigests.Details>(8);
+            builder.AddComponentParameter(9, "ResellerId", (Guid?)Reseller.Id);
+            builder.CloseComponent();
         }
 
         builder.CloseElement();

@@ -18,6 +18,7 @@ public class Details : ComponentBase
     [Inject]
     private IStringLocalizer<Resources> localizer { get; set; }
     private bool hasInitialized;
+    [Parameter]
     public Guid? ResellerId { get; set; }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -60,7 +61,7 @@ public class Details : ComponentBase
 
         var role = await claimsTokenService.GetUserRole();
         var permissions = await claimsTokenService.GetPermissions();
-        ResellerId = await claimsTokenService.GetUserContextId();
+        ResellerId ??= await claimsTokenService.GetUserContextId();
 
         await ValidateIfUserIsAuthorized(permissions, role);
 
