@@ -347,7 +347,7 @@ namespace Spa.Pages.Resellers.Partials
 
         public async Task HandleSubmit()
         {
-            if (isConfigure && Reseller.CustomDomain != null && !Reseller.CustomDomain.CustomDomain.Equals(CustomDomain.CustomDomain, StringComparison.OrdinalIgnoreCase))
+            if (isConfigure && Reseller.CustomDomain != null && !string.Equals(Reseller.CustomDomain.CustomDomain, CustomDomain.CustomDomain, StringComparison.OrdinalIgnoreCase))
             {
                 showConfirmMessage = true;
                 return;
@@ -378,21 +378,33 @@ namespace Spa.Pages.Resellers.Partials
             showConfirmMessage = false;
             isSubmitting = true;
 
-            var response = isConfigure ? await _resellerService.AddCustomDomain(Reseller.Id, CustomDomain, ComponentCancellationToken) : await _resellerService.AddAzureCustomDomain(Reseller.Id, CustomDomain, ComponentCancellationToken);
-            if (response.IsSuccessStatusCode)
+            try
             {
-                successMessage = isConfigure ? localizer["SuccessRegisteringCustomDomain"] : localizer["SuccessValidatingCustomDomain"];
-                CustomDomain.Status = CustomDomainStatus.Processing;
-                showSuccessMessage = true;
+                var response = isConfigure ? await _resellerService.AddCustomDomain(Reseller.Id, CustomDomain, ComponentCancellationToken) : await _resellerService.AddAzureCustomDomain(Reseller.Id, CustomDomain, ComponentCancellationToken);
+                if (response.IsSuccessStatusCode)
+                {
+                    successMessage = isConfigure ? localizer["SuccessRegisteringCustomDomain"] : localizer["SuccessValidatingCustomDomain"];
+                    CustomDomain.Status = CustomDomainStatus.Processing;
+                    showSuccessMessage = true;
+                }
+                else
+                {
+                    errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    errorResponse ??= new ErrorResponseViewModel();
+                    errorResponse.LocalizedDescription = isConfigure ? localizer["ErrorRegisteringCustomDomain"] : localizer["ErrorValidatingCustomDomain"];
+                    showErrorMessage = true;
+                }
             }
-            else
+            catch (Exception ex) when (ex is not OperationCanceledException)
             {
-                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = new ErrorResponseViewModel();
                 errorResponse.LocalizedDescription = isConfigure ? localizer["ErrorRegisteringCustomDomain"] : localizer["ErrorValidatingCustomDomain"];
                 showErrorMessage = true;
             }
-
-            isSubmitting = false;
+            finally
+            {
+                isSubmitting = false;
+            }
         }
     }
 }
