@@ -531,6 +531,8 @@ public class PriceMargins : ComponentWithCancellationToken
                 {
                     isEditingMargins = false;
                     editContext = new EditContext(ProviderReseller);
+                    messageStore = new ValidationMessageStore(editContext);
+                    editContext.OnFieldChanged += OnFormUpdate;
                     successResponse = localizer["SuccessEditingMargins"];
                     showSuccessMessage = true;
                 }
@@ -584,6 +586,8 @@ public class PriceMargins : ComponentWithCancellationToken
         ProviderReseller.PriceMargin = originalPriceMargin!;
         ProviderReseller.OfferTypeMargins = originalOfferTypeMargins!;
         editContext = new EditContext(ProviderReseller);
+        messageStore = new ValidationMessageStore(editContext);
+        editContext.OnFieldChanged += OnFormUpdate;
         isEditingMargins = false;
     }
 
