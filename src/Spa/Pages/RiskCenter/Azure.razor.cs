@@ -237,7 +237,7 @@ public class Azure : ComponentWithCancellationToken
         }
         
 
-        providerInstances = (await providersService.GetProviderInstancesByContext(UserRole.FromName(role), providerResellerIds, ComponentCancellationToken))?.ToList();
+        providerInstances = (await providersService.GetProviderInstancesByContext(UserRole.FromName(role), providerResellerIds, ComponentCancellationToken))?.ToList() ?? new List<ProviderInstanceViewModel>();
 
         if (providerInstances != null && providerInstances.Count > 0)
         {
