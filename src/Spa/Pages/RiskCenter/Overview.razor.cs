@@ -612,21 +612,33 @@ public class Overview: ComponentWithCancellationToken
     {
         isSubmitting = true;
 
-        var response = await alertsService.UpdateAlertResolution(alertId, resolution, ComponentCancellationToken);
-
-        if (response.IsSuccessStatusCode)
+        try
         {
-            await GetAlertsWithFilterOrSearchAsync();
+            var response = await alertsService.UpdateAlertResolution(alertId, resolution, ComponentCancellationToken);
 
-            successMessage = localizer["AlertResolutionUpdatedSuccessfully"];
+            if (response.IsSuccessStatusCode)
+            {
+                await GetAlertsWithFilterOrSearchAsync();
+
+                successMessage = localizer["AlertResolutionUpdatedSuccessfully"];
+            }
+            else
+            {
+                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>() ?? new ErrorResponseViewModel();
+                errorResponse.LocalizedDescription = localizer["ErrorUpdatingAlertResolution"];
+            }
         }
-        else
+        catch (Exception)
         {
-            errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-            errorResponse!.LocalizedDescription = localizer["ErrorUpdatingAlertResolution"];
+            errorResponse = new ErrorResponseViewModel
+            {
+                LocalizedDescription = localizer["ErrorUpdatingAlertResolution"],
+            };
         }
-
-        isSubmitting = false;
+        finally
+        {
+            isSubmitting = false;
+        }
     }
 
     public async Task RequestExport()
