@@ -41,8 +41,15 @@ public partial class ExportOutdatedAzureConsumptionModal
             else
             {
                 showErrorMessage = true;
-                var error = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-                errorResponse = error;
+                ErrorResponseViewModel error = null;
+                try
+                {
+                    error = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                }
+                catch (System.Text.Json.JsonException)
+                {
+                }
+                errorResponse = error ?? new ErrorResponseViewModel();
                 errorResponse.LocalizedDescription = localizer["ErrorOutdatedSubscriptionConsumptionsReportFile"];
             }
         }
