@@ -63,7 +63,7 @@ public class Details : ComponentWithCancellationToken
             builder.CloseComponent();
             builder.CloseElement();
         }
-        else
+        else if (editContext != null)
         {
             builder.OpenComponent<EditForm>(16);
             builder.AddComponentParameter(17, "EditContext", editContext);
@@ -293,9 +293,23 @@ public class Details : ComponentWithCancellationToken
     protected override async Task OnInitializedAsync()
     {
         isInitializing = true;
-        role = await claimsTokenService!.GetUserRole();
-        configuration = await alertsService!.GetAlertSettings(ComponentCancellationToken);
-        editContext = new(configuration);
+        try
+        {
+            role = await claimsTokenService!.GetUserRole();
+            configuration = await alertsService!.GetAlertSettings(ComponentCancellationToken);
+            editContext = new(configuration);
+        }
+        catch (ApiErrorException ex)
+        {
+            error = ex.ErrorResponse;
+        }
+        catch (Exception)
+        {
+            error = new ErrorResponseViewModel
+            {
+                Description = localizer!["ErrorEditingAlertSettings"]
+            };
+        }
         isInitializing = false;
     }
 
