@@ -420,7 +420,7 @@ public class UpcomingSubscriptionRenewalsDigest : ComponentWithCancellationToken
             Subject = NewUpcomingSubscriptionRenewalDigest.Subject,
             Recipients = NewUpcomingSubscriptionRenewalDigest.Recipients,
             Recurrency = NewUpcomingSubscriptionRenewalDigest.Recurrency,
-            SpecificSettings = NewUpcomingSubscriptionRenewalDigest.SpecificSettings
+            SpecificSettings = new() { SubscriptionEndDateRange = NewUpcomingSubscriptionRenewalDigest.SpecificSettings.SubscriptionEndDateRange }
         };
     }
 
