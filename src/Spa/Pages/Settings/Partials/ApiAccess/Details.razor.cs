@@ -258,7 +258,7 @@ public class Details : ComponentWithCancellationToken
                     builder.OpenElement(111, "div");
                     builder.AddAttribute(112, "class", "input-group");
                     builder.OpenElement(113, "input");
-                    builder.AddAttribute(114, "id", "kt_clipboard_icon");
+                    builder.AddAttribute(114, "id", "kt_clipboard_secret");
                     builder.AddAttribute(115, "type", "text");
                     builder.AddAttribute(116, "class", "form-control form-control-solid");
                     builder.AddAttribute(117, "value", apiAccess.ClientSecret);
@@ -266,7 +266,7 @@ public class Details : ComponentWithCancellationToken
                     builder.CloseElement();
                     builder.AddMarkupContent(119, "\n");
                     builder.AddMarkupContent(120,
-                        $"<button class=\"btn btn-icon btn-light input-group-text border-0\" data-clipboard-target=\"#kt_clipboard_icon\">{CopyIconSvg}</button>");
+                        $"<button class=\"btn btn-icon btn-light input-group-text border-0\" data-clipboard-target=\"#kt_clipboard_secret\">{CopyIconSvg}</button>");
                     builder.CloseElement();
                 }
                 else
@@ -581,6 +581,12 @@ public class Details : ComponentWithCancellationToken
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);
+            showErrorMessage = true;
+            errorResponse = new ErrorResponseViewModel();
+            errorResponse.LocalizedDescription = localizer["ErrorEnablingApiAccess"];
+            errorResponse.CorrelationId = string.Empty;
+            isSubmitting = false;
+            RefreshPage();
         }
     }
 
