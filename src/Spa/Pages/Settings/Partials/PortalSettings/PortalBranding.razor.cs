@@ -399,7 +399,7 @@ namespace Spa.Pages.Settings.Partials.PortalSettings
         {
             var resizedImageFile = await browserFile.RequestImageFileAsync(browserFile.ContentType, 1920, 1080);
             var buffer = new byte[resizedImageFile.Size];
-            await resizedImageFile.OpenReadStream(maxAllowedSize: 512000).ReadAsync(buffer);
+            await resizedImageFile.OpenReadStream(maxAllowedSize: 512000).ReadExactlyAsync(buffer);
             var previewBase64 = $"data:{browserFile.ContentType};base64,{Convert.ToBase64String(buffer)}";
             return new(imageSettingName, previewBase64, resizedImageFile, browserFile.ContentType);
         }
