@@ -204,7 +204,12 @@ public class SupportWidget: ComponentWithCancellationToken
         if (getSupportWidget != null)
         {
             supportWidget = getSupportWidget;
-            initialSupportWidget = getSupportWidget;
+            initialSupportWidget = new SupportWidgetSettingsViewModel
+            {
+                ScriptContent = getSupportWidget.ScriptContent,
+                ResellerAccess = getSupportWidget.ResellerAccess,
+                CustomerAccess = getSupportWidget.CustomerAccess
+            };
         }
 
         editContext = new EditContext(supportWidget);
@@ -241,7 +246,9 @@ public class SupportWidget: ComponentWithCancellationToken
 
     private void DiscardSettings()
     {
-        supportWidget = initialSupportWidget;
+        supportWidget.ScriptContent = initialSupportWidget.ScriptContent;
+        supportWidget.ResellerAccess = initialSupportWidget.ResellerAccess;
+        supportWidget.CustomerAccess = initialSupportWidget.CustomerAccess;
         editContext.MarkAsUnmodified();
     }
 
