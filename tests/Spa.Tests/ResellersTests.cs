@@ -166,6 +166,20 @@ public class ResellersTests : PortalTestContext
     }
 
     [Fact]
+    public void AdministrationShowsTheResellersEmailDigest()
+    {
+        SignIn("CSP", "Reseller.View", "EmailDigests.Manage");
+        AnswerReseller(Relationship);
+        Http.Answer(HttpMethod.Get, "/v1/email-digests", new { subject = "Renewals", recipients = "rui@fabrikam.example", isActive = true });
+        Services.GetRequiredService<NavigationManager>().NavigateTo($"/Resellers/{ResellerId}/Administration");
+
+        var page = Render<Base>(parameters => parameters.Add(p => p.Id, ResellerId));
+
+        page.WaitForAssertion(() => Assert.Contains(T("EmailNotifications"), page.Markup));
+        Assert.Contains($"resellerId={ResellerId}", Assert.Single(Http.To("/v1/email-digests")).Request.RequestUri.Query);
+    }
+
+    [Fact]
     public void AccountEditSavesTheChangedCompany()
     {
         SignIn("CSP", "Reseller.View", "Reseller.Manage");

@@ -112,6 +112,20 @@ public class SettingsTests : PortalTestContext
     }
 
     [Fact]
+    public void SupportWidgetDiscardPutsBackTheSavedScript()
+    {
+        SignInAs("CSP", All);
+        Http.Answer(HttpMethod.Get, "/v1/PortalAdministration/SupportWidget", new { scriptContent = "<script></script>", resellerAccess = true });
+
+        var widget = Render<SupportWidget>();
+        widget.WaitForElement("textarea").Change("<script>changed</script>");
+        widget.Find("button.btn-light").Click();
+        widget.Find(".modal-footer button.btn-primary").Click();
+
+        Assert.Equal("<script></script>", widget.Find("textarea").GetAttribute("value"));
+    }
+
+    [Fact]
     public void CarouselPanelsNeedAnImageAndAreAtMostSix()
     {
         SignInAs("CSP", All);

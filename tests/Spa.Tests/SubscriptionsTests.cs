@@ -261,6 +261,22 @@ public class SubscriptionsTests : PortalTestContext
         manage.WaitForAssertion(() => Assert.Contains("Update Subscription", manage.Markup));
     }
 
+    [Fact]
+    public void ManageAsksToConfirmTheUpdateAgainOnceTheConflictIsGone()
+    {
+        var manage = RenderManage();
+        var values = new { name = "Basic for sales", quantity = 25, nextBillingFrequency = "Monthly", autoRenewEnabled = false };
+        Http.Answer(Get, $"/v1/Subscriptions/{SubscriptionId}/conflicts", new { portalSubscription = values, providerSubscription = values with { quantity = 30 } });
+        manage.Find(Quantity).Change("30");
+        manage.Find("form").Submit();
+        manage.WaitForAssertion(() => Assert.Contains("30", manage.Find(".modal-body .row").TextContent));
+
+        Http.Answer(Get, $"/v1/Subscriptions/{SubscriptionId}/conflicts", NoContent);
+        manage.Find("form").Submit();
+
+        manage.WaitForAssertion(() => Assert.Single(manage.FindAll("button.swal2-confirm"), b => b.TextContent == L("Submit")));
+    }
+
     [Theory]
     [InlineData("License", "Active", true)]
     [InlineData("License", "Suspended", false)]
@@ -280,6 +296,23 @@ public class SubscriptionsTests : PortalTestContext
 
         Assert.Equal(Invalid(300), manage.Find(".validation-message").TextContent);
         Assert.Empty(Http.To($"/v1/Subscriptions/{SubscriptionId}/conflicts"));
+    }
+
+    [Fact]
+    public void CancellingTheResellerChangeDoesNotSubmitItsForm()
+    {
+        SignInAs("CSP");
+        Http.Answer(Get, "/v1/Resellers/all", new[] { new { id = ContextId, companyName = "Fabrikam Solutions" } });
+        Http.Answer(Get, $"/v1/Customers/{CustomerId}/direct-relationship/exists", true);
+        var reseller = Render<UpdateAssociatedReseller>(p => p.Add(x => x.Subscription, Sub()));
+
+        reseller.WaitForElement("a.btn-icon").Click();
+        var cancel = reseller.Find("form button.btn-light");
+        // In the browser a button without a type submits its form.
+        Assert.Equal("button", cancel.GetAttribute("type"));
+        cancel.Click();
+
+        Assert.Empty(reseller.FindAll("form"));
     }
 
     [Theory]
