@@ -17,10 +17,11 @@ public static class Providers
             Results.Json(Store.Page(Active(store).Where(pi => (Store.Prop(pi, "offerTypes") as JsonArray)?.Any(t => t?.ToString() == "LicenseLegacy") == true)
                 .Select(pi => InstanceView(store, pi)), request)));
 
-        secured.MapGet("/Providers/Instances/{id:guid}", (HttpRequest request, Store store, string id) =>
+        // An unknown provider instance reads as null, as an unknown customer does, which the pages take to the not-found page.
+        secured.MapGet("/Providers/Instances/{id:guid}", (Store store, string id) =>
             store.Find("providerInstances", id) is { } instance
                 ? Results.Json(InstanceView(store, instance))
-                : Error(request, 404, $"Provider instance {id} does not exist."));
+                : Results.Text("null", "application/json"));
 
         // The customers the provider instance has that are not yet in the portal, in the user's (or the given reseller's) context.
         secured.MapGet("/Providers/Instances/{id:guid}/customers", (HttpRequest request, Store store, string id, string resellerId) =>
