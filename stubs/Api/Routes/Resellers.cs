@@ -98,7 +98,7 @@ public static class Resellers
             (HttpRequest request, Store store, string id, string instanceId, JsonObject body) =>
         {
             if (Reseller(store, request, id, out var reseller) is { } notFound) return notFound;
-            var relationships = Relationships(reseller).ToList();
+            var relationships = Relationships(reseller).Select(p => p.DeepClone().AsObject()).ToList();
             var relationship = relationships.FirstOrDefault(p => Same(Store.Str(p, "providerInstanceId"), instanceId));
             if (relationship is null) return Error(request, 404, "The reseller does not have this provider instance.");
             var offerTypeMargins = Store.Prop(body, "offerTypeMargins") as JsonObject ?? new JsonObject();
@@ -108,7 +108,7 @@ public static class Resellers
             relationship["priceMargin"] = Store.Prop(body, "margin")?.DeepClone();
             relationship["offerTypeMargins"] = offerTypeMargins.DeepClone();
             return Change(store, request, "UpdateResellerMargins", reseller,
-                new JsonObject { ["providerResellers"] = new JsonArray(relationships.Select(p => (JsonNode)p.DeepClone()).ToArray()) });
+                new JsonObject { ["providerResellers"] = new JsonArray(relationships.ToArray()) });
         });
 
         secured.MapGet("/Resellers/{id}/custom-domain", (HttpRequest request, Store store, string id) =>
