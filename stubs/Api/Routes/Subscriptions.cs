@@ -169,7 +169,7 @@ public static class Subscriptions
                 {
                     AddSubscription(store, request, customerId, target, Str(target, "name"), quantity, Str(body, "termDuration") ?? Term(store, target),
                         Str(body, "billingFrequency") ?? Frequencies(target, Term(store, target))[0],
-                        true, Resellers(store, s), "Upgrade");
+                        true, ResellerIdOf(store, s), "Upgrade");
                 }
                 return new JsonObject
                 {
@@ -190,7 +190,7 @@ public static class Subscriptions
                 var choice = Migrations(store, s).FirstOrDefault(m => Is(m, "offerId", Str(body, "offerId")) && Is(m, "termDuration", Str(body, "termDuration")));
                 if (choice is null) return "The subscription cannot be migrated to that offer and term.";
                 AddSubscription(store, request, customerId, store.Find("offers", Str(choice, "offerId")), Str(s, "name"), Quantity(s),
-                    Str(choice, "termDuration"), Str(choice, "billingFrequency"), Str(s, "autoRenew") == "true", Resellers(store, s), "Create");
+                    Str(choice, "termDuration"), Str(choice, "billingFrequency"), Str(s, "autoRenew") == "true", ResellerIdOf(store, s), "Create");
                 return new JsonObject { ["status"] = "Deleted", ["autoRenew"] = false };
             }));
 
@@ -299,7 +299,7 @@ public static class Subscriptions
         var updated = store.Update("subscriptions", id, changes);
         var values = changes.DeepClone().AsObject();
         values["subscriptionId"] = id;
-        AuditLogs.Record(store, request, operation, old, values, Str(s, "customerId"), Resellers(store, s));
+        AuditLogs.Record(store, request, operation, old, values, Str(s, "customerId"), ResellerIdOf(store, s));
         return answer?.Invoke(updated) ?? Results.Json(View(store, updated));
     }
 
@@ -364,7 +364,7 @@ public static class Subscriptions
         {
             ["id"] = Str(s, "id"),
             ["customerId"] = Str(s, "customerId"),
-            ["resellerId"] = Resellers(store, s),
+            ["resellerId"] = ResellerIdOf(store, s),
             ["providerInstanceId"] = Str(offer, "providerInstanceId") ?? Str(s, "providerInstanceId"),
             ["providerSubscriptionId"] = Str(s, "providerSubscriptionId") ?? Str(s, "id"),
             ["name"] = Str(s, "name"),
@@ -416,7 +416,7 @@ public static class Subscriptions
             ["autoRenewSettings"] = RenewSettings(store, s),
             ["listPrice"] = Price(TermPrice(offer, term, null), offer),
             ["revenuePrice"] = Price(TermPrice(offer, term, Store.Prop(s, "margin") as JsonObject), offer),
-            ["resellerId"] = Resellers(store, s) ?? (customer is null ? null : Str(customer, "resellerId")),
+            ["resellerId"] = ResellerIdOf(store, s) ?? (customer is null ? null : Str(customer, "resellerId")),
         };
     }
 
@@ -592,7 +592,7 @@ public static class Subscriptions
     private static string Status(JsonObject s) => Str(s, "status") ?? "Active";
 
     /// <summary>The reseller the subscription is associated with: its own, else its customer's.</summary>
-    private static string Resellers(Store store, JsonObject s) =>
+    private static string ResellerIdOf(Store store, JsonObject s) =>
         s.ContainsKey("resellerId") ? Str(s, "resellerId") : store.Find("customers", Str(s, "customerId")) is { } c ? Str(c, "resellerId") : null;
 
     private static DateTime? Date(string value) =>

@@ -176,9 +176,9 @@ public partial class List : ComponentWithCancellationToken, IDisposable
             }
             else
             {
-                var fPi = providerInstances.FirstOrDefault();
-                filter.ProviderInstanceId = fPi.Id;
-                selectedProviderInstance = fPi;
+                var firstProviderInstance = providerInstances.FirstOrDefault();
+                filter.ProviderInstanceId = firstProviderInstance.Id;
+                selectedProviderInstance = firstProviderInstance;
             }
         }
 

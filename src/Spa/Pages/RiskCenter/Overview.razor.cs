@@ -751,11 +751,11 @@ public class Overview: ComponentWithCancellationToken
     private static async Task UnselectEntity<T>(string entityName, HashSet<T> filteredEntities, Func<string, T> fromNameFunc)
         where T : class
     {
-        var alertStatus = fromNameFunc(entityName);
+        var entity = fromNameFunc(entityName);
 
-        if (filteredEntities.Contains(alertStatus))
+        if (filteredEntities.Contains(entity))
         {
-            filteredEntities.Remove(alertStatus);
+            filteredEntities.Remove(entity);
 
             await self.RefreshItems();
         }

@@ -153,7 +153,7 @@ public class List : ComponentWithCancellationToken
             __builder.AddAttribute(74, "type", "reset");
             __builder.AddAttribute(75, "class", "btn btn-sm btn-light fw-bold me-2 px-6");
             __builder.AddAttribute(76, "data-kt-menu-dismiss", "true");
-            __builder.AddAttribute(77, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ResetOffersFilter));
+            __builder.AddAttribute(77, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, ResetGroupsFilter));
             __builder.AddContent(78, (string)localizer["Reset"]);
             __builder.CloseElement();
             __builder.AddMarkupContent(79, "\n                                        ");
@@ -396,7 +396,7 @@ public class List : ComponentWithCancellationToken
          await UpdateList();
     }
 
-    private async Task ResetOffersFilter()
+    private async Task ResetGroupsFilter()
     {
         filteredGroups = new List<GroupViewModel>();
         await UpdateList();

@@ -461,9 +461,9 @@ public class Create : ComponentWithCancellationToken
 
     private async Task ChangeMarginRule(MarginRule customMarginRule)
     {
-        var minCustomMarginValue = 1000;
+        var maxCustomMarginValue = 1000;
         Order.SubscriptionMargin.MarginRule = customMarginRule;
-        if (Order.SubscriptionMargin != null && Order.SubscriptionMargin.MarginRule != null && Order.SubscriptionMargin.Value >= 0 && Order.SubscriptionMargin.Value < minCustomMarginValue && !IsInvalidMargin())
+        if (Order.SubscriptionMargin != null && Order.SubscriptionMargin.MarginRule != null && Order.SubscriptionMargin.Value >= 0 && Order.SubscriptionMargin.Value < maxCustomMarginValue && !IsInvalidMargin())
         {
             await GetNewOfferPrice();
         }
@@ -471,9 +471,9 @@ public class Create : ComponentWithCancellationToken
 
     private async Task ChangeMarginValue(decimal? customMarginValue)
     {
-        var minCustomMarginValue = 1000;
+        var maxCustomMarginValue = 1000;
         Order.SubscriptionMargin.Value = customMarginValue;
-        if (Order.SubscriptionMargin != null && Order.SubscriptionMargin.MarginRule != null && Order.SubscriptionMargin.Value >= 0 && Order.SubscriptionMargin.Value < minCustomMarginValue && !IsInvalidMargin())
+        if (Order.SubscriptionMargin != null && Order.SubscriptionMargin.MarginRule != null && Order.SubscriptionMargin.Value >= 0 && Order.SubscriptionMargin.Value < maxCustomMarginValue && !IsInvalidMargin())
         {
             await GetNewOfferPrice();
         }

@@ -195,8 +195,8 @@ public class SupportWidget: ComponentWithCancellationToken
 
     protected override async Task OnInitializedAsync()
     {
-        HashSet<string> roles = await claimsTokenService.GetPermissions();
-        if (!roles.Contains("PortalBranding.Manage"))
+        HashSet<string> permissions = await claimsTokenService.GetPermissions();
+        if (!permissions.Contains("PortalBranding.Manage"))
             navigationManager.NavigateTo("/Forbidden", forceLoad: false);
 
         var getSupportWidget = await portalAdministrationService.GetSupportWidgetSettings(ComponentCancellationToken);
