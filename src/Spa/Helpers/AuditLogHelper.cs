@@ -81,7 +81,6 @@ public class AuditLogHelper
 
         if (relevantToken != null && relevantToken.Type == JTokenType.Object)
         {
-            relevantToken.ToObject<JObject>();
             var oldObject = oldToken?.ToObject<JObject>();
             var newObject = newToken?.ToObject<JObject>();
 

@@ -39,12 +39,9 @@ namespace Spa.MessageHandlers
                 {
                     throw;
                 }
-                if (exception is not TaskCanceledException)
-                {
-                    await _telemetryService.TrackException($"Error sending {request?.Method} request to {request?.RequestUri}", 
-                        exception, LogEventLevel.Critical);
-                    HttpErrorHelper.RedirectToServiceErrorPage(request, _navigationManager, _httpErrorDisplayService);
-                }
+                await _telemetryService.TrackException($"Error sending {request?.Method} request to {request?.RequestUri}", 
+                    exception, LogEventLevel.Critical);
+                HttpErrorHelper.RedirectToServiceErrorPage(request, _navigationManager, _httpErrorDisplayService);
                 
                 wasErrorHandled = true;
             }

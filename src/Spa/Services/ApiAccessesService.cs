@@ -27,24 +27,21 @@ public class ApiAccessesService : IApiAccessesService
         CancellationToken cancellationToken)
     {
         var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
-        var response = await client.GetFromJsonAsync<ApiAccessViewModel>(ApiAccessesEndpoints.GetBase(resellerId, customerId), cancellationToken);
-        return response;
+        return await client.GetFromJsonAsync<ApiAccessViewModel>(ApiAccessesEndpoints.GetBase(resellerId, customerId), cancellationToken);
     }
 
     public async Task<HttpResponseMessage> DisableApiAccess(Guid? resellerId, Guid? customerId, CancellationToken cancellationToken)
     {
         var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
-        var response = await client.DeleteAsync(ApiAccessesEndpoints.GetBase(resellerId, customerId), cancellationToken);
-        return response;
+        return await client.DeleteAsync(ApiAccessesEndpoints.GetBase(resellerId, customerId), cancellationToken);
     }
     
     public async Task<HttpResponseMessage> GenerateNewClientSecret(Guid? resellerId, Guid? customerId, CancellationToken cancellationToken)
     {
         var client = _clientFactory.CreateClient("CloudCockpitAPIAuthenticatedClient");
-        var response = await client.PostAsJsonAsync(ApiAccessesEndpoints.GetGenerateNewSecret(resellerId, customerId),
+        return await client.PostAsJsonAsync(ApiAccessesEndpoints.GetGenerateNewSecret(resellerId, customerId),
             string.Empty,
             cancellationToken: cancellationToken);
-        return response;
     }
     
     public async Task<HttpResponseMessage> UpdateApiAccess(IList<GroupViewModel> groups, Guid? resellerId, Guid? customerId,

@@ -297,8 +297,7 @@ public class Create : ComponentWithCancellationToken
 
     private bool ValidateChildComponent()
     {
-        var customProps = creationComponent?.ValidatesCreationFormAndUpdatesModelSpecificData() ?? true;
-        return customProps;
+        return creationComponent?.ValidatesCreationFormAndUpdatesModelSpecificData() ?? true;
     }
 
     [Inject] private IPortalAdministrationService portalAdministrationService { get; set; } = default!;

@@ -220,8 +220,7 @@ public class Base : ComponentWithCancellationToken
     private string GetCurrentTab()
     {
         var uri = navigationManager.ToBaseRelativePath(navigationManager.Uri);
-        var tabName = uri[(uri.LastIndexOf('/') + 1)..];
-        return tabName;
+        return uri[(uri.LastIndexOf('/') + 1)..];
     }
 
     private string GetLocalizedTabName(string tab)

@@ -391,7 +391,7 @@ public class List : ComponentWithCancellationToken
 		if (string.IsNullOrWhiteSpace(ResellerId))
 			return "/Customers/Create";
 
-		return $"/Resellers/{ResellerId.ToString()}/Customers/Create";
+		return $"/Resellers/{ResellerId}/Customers/Create";
 	}
 
 	private string GetImportCustomerUrl()
@@ -399,7 +399,7 @@ public class List : ComponentWithCancellationToken
 		if (string.IsNullOrWhiteSpace(ResellerId))
 			return "/Customers/Import";
 
-		return $"/Resellers/{ResellerId.ToString()}/Customers/Import";
+		return $"/Resellers/{ResellerId}/Customers/Import";
 	}
 
 	private string GetCustomerAccountUrl(Guid customerId)
@@ -409,7 +409,7 @@ public class List : ComponentWithCancellationToken
 			return $"/Customers/{customerId.ToString()}";
 		}
 
-		return $"Resellers/{ResellerId.ToString()}/Customers/{customerId.ToString()}";
+		return $"Resellers/{ResellerId}/Customers/{customerId.ToString()}";
 	}
 
 	private string HideComponent(string permission)
@@ -429,13 +429,11 @@ public class List : ComponentWithCancellationToken
 
 	private List<(ProviderCustomerViewModel, ProviderInstanceViewModel)> GetDetailableProviderCustomers(CustomerViewModel customer)
 	{
-		var providerCustomers = customer.ProviderCustomers.Select(p => p.Value)
+		return customer.ProviderCustomers.Select(p => p.Value)
 			.Where(p => p.Status.Equals(EntityStatus.Success) && this.providerInstances.ContainsKey(p.ProviderInstanceId))
 			.Select(p => (p, this.providerInstances.GetValueOrDefault(p.ProviderInstanceId)))
 			.Where(tuple => tuple.Item2.Provider.Name == "Microsoft" || tuple.Item2.Provider.Name.Equals("Generic"))
 			.ToList();
-
-		return providerCustomers;
 	}
 
 	private async Task ChangeSearchField(ChangeEventArgs e)

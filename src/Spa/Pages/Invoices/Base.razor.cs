@@ -483,9 +483,7 @@ public class Base : ComponentWithCancellationToken
         else
         {
             //Handle reading validation errors
-            var error = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-
-            errorResponse = error!;
+            errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
             errorResponse.LocalizedDescription = localizer["ErrorGeneratingInvoiceLineItemsFile"];
             showErrorMessage = true;
         }
@@ -517,9 +515,7 @@ public class Base : ComponentWithCancellationToken
             else
             {
                 //Handle reading errors
-                var error = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-
-                errorResponse = error!;
+                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                 errorResponse.LocalizedDescription = localizer["ErrorDownloadingInvoiceLineItemsFile"];
                 showErrorMessage = true;
             }

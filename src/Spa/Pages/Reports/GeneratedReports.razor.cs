@@ -260,7 +260,7 @@ namespace Spa.Pages.Reports
         {
             if (tableRequestArgs != null)
             {
-                this.reports = (PagedCollection<ReportFileViewModel>?)await this.reportsService!.GetReportFiles(tableRequestArgs.PageNumber,
+                this.reports = await this.reportsService!.GetReportFiles(tableRequestArgs.PageNumber,
                 tableRequestArgs.PageSize, ResellerId, CustomerId, ComponentCancellationToken);
             }
         }
@@ -314,9 +314,7 @@ namespace Spa.Pages.Reports
             }
             else
             {
-                var error = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-
-                errorResponse = error;
+                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                 errorResponse.LocalizedDescription = localizer!["ErrorDownloadingReportFile"];
                 showErrorMessage = true;
             }

@@ -320,7 +320,6 @@ public class List : ComponentWithCancellationToken
     private List<(ProviderReseller, ProviderInstanceViewModel)> GetDetailableProviderResellers(ResellerViewModel reseller)
     {
         return reseller.ProviderResellers
-            .Select(p => p)
             .Where(p => p.Status.Equals(EntityStatus.Success) && providerInstances.ContainsKey(p.ProviderInstanceId))
             .Select(p => (p, providerInstances.GetValueOrDefault(p.ProviderInstanceId)))
             .Where(tuple => tuple.Item2.Provider.Name == "Microsoft" || tuple.Item2.Provider.Name.Equals("Generic"))

@@ -154,8 +154,7 @@ public class Account : ComponentWithCancellationToken
             }
             else
             {
-                var errorResult = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-                errorResponse = errorResult;
+                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                 errorResponse.LocalizedDescription = localizer["ErrorEditingInternalIdentifier"];
                 showErrorMessage = true;
             }
@@ -194,8 +193,7 @@ public class Account : ComponentWithCancellationToken
             }
             else
             {
-                var errorResult = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-                errorResponse = errorResult;
+                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                 errorResponse.LocalizedDescription = localizer["ErrorRequestingSyncCustomerInfo"];
                 showErrorMessage = true;
             }

@@ -50,8 +50,7 @@ public class Delete : ComponentWithCancellationToken
         }
         else
         {
-            var error = await results.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-            errorResponse = error;
+            errorResponse = await results.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
             showErrorMessage = true;
         }
 

@@ -538,8 +538,7 @@ public class PriceMargins : ComponentWithCancellationToken
                 }
                 else
                 {
-                    var responseContent = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-                    errorResponse = responseContent;
+                    errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                     showErrorMessage = true;
                 }
             }

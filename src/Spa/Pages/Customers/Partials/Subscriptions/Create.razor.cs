@@ -645,9 +645,7 @@ public class Create : ComponentWithCancellationToken
 
         if (!hasPermissionsToMapping || !permissions.Contains("ConnectorConnections.View")) return false;
 
-        var hasConnections = await connectionsService.HasConnectionsAsync(ComponentCancellationToken);
-
-        return hasConnections == false ? false : true;
+        return await connectionsService.HasConnectionsAsync(ComponentCancellationToken);
     }
 
     private static void AddFieldValidationMessage<TValue>(RenderTreeBuilder builder, int sequence, Expression<Func<TValue>> field)

@@ -907,7 +907,7 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
                 : subscription.Id;
             return string.IsNullOrWhiteSpace(ResellerId)
                 ? $"/Customers/{Customer.Id.ToString()}/Subscriptions/{subId}/Subscription"
-                : $"Resellers/{ResellerId.ToString()}/Customers/{Customer.Id.ToString()}/Subscriptions/{subId}/Subscription";
+                : $"Resellers/{ResellerId}/Customers/{Customer.Id.ToString()}/Subscriptions/{subId}/Subscription";
         }
 
         private async Task OpenCancelModal(SubscriptionListItem subscription)

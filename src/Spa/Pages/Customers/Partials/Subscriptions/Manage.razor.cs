@@ -89,8 +89,7 @@ public partial class Manage : ComponentWithCancellationToken
 
         if (Subscription.ResellerId != null && !userRole.Equals(UserRole.Customer))
         {
-            var response = await resellersService.GetResellerById((Guid)Subscription.ResellerId!, ComponentCancellationToken);
-            reseller = response;
+            reseller = await resellersService.GetResellerById((Guid)Subscription.ResellerId!, ComponentCancellationToken);
         }
 
         if (Subscription.NextBillingFrequency != null)

@@ -422,8 +422,7 @@ public class Update : ComponentWithCancellationToken
             }
             else
             {
-                var responseError = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-                errorResponse = responseError;
+                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                 showErrorMessage = true;
             }
         }

@@ -294,9 +294,7 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
                     {
                         Subscription.ResellerId = initialResellerId;
 
-                        var error = await updateSubscriptionAssociatedReseller.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-
-                        errorResponse = error;
+                        errorResponse = await updateSubscriptionAssociatedReseller.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                         errorResponse.LocalizedDescription = localizer["ErrorUpdatingAssociatedReseller"];
 
                         showErrorMessage = true;

@@ -88,9 +88,7 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
                 {
                     Subscription.InternalId = initialInternalId;
 
-                    var response = await request.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-
-                    errorResponse = response!;
+                    errorResponse = await request.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                     errorResponse.LocalizedDescription = localizer["ErrorEditingInternalIdentifier"];
                     showErrorMessage = true;
                 }

@@ -98,9 +98,7 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
                 {
                     Subscription.PONumber = initialPONumber;
 
-                    var response = await request.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-                    
-                    errorResponse = response!;
+                    errorResponse = await request.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                     errorResponse.LocalizedDescription = localizer["ErrorEditingPONumber"];
                     showErrorMessage = true;
                 }

@@ -271,9 +271,7 @@ public class UpdatePriceMargin : ComponentWithCancellationToken
             }
             else
             {
-                var r = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-
-                errorResponse = r!;
+                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                 errorResponse!.LocalizedDescription = localizer["ErrorUpdatingPriceMargin"];
                 showErrorMessage = true;
             }

@@ -224,15 +224,13 @@ public class Upgrade : ComponentWithCancellationToken
                 }
                 else if (response.StatusCode == HttpStatusCode.Conflict)
                 {
-                    var receivedConflictingSubscriptions =
+                    conflictingSubscriptions =
                         await response.Content.ReadFromJsonAsync<ConflictingSubscriptionsViewModel>();
-                    conflictingSubscriptions = receivedConflictingSubscriptions;
                     showConflictMessage = true;
                 }
                 else
                 {
-                    var error = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
-                    errorResponse = error;
+                    errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
                     this.showErrorMessage = true;
                 }
             }
