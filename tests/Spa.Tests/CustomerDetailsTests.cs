@@ -11,7 +11,7 @@ using Spa.Pages.Customers;
 
 namespace Spa.Tests;
 
-/// <summary>A customer's details: account, margins, provider instances and the Microsoft tabs (J7, J8, J9, J10).</summary>
+/// <summary>A customer's details: account, margins, provider instances and the Microsoft tabs.</summary>
 public class CustomerDetailsTests : PortalTestContext
 {
     private const string Id = "7b9f2950-34ae-4286-b85a-6454d4c51228";

@@ -9,7 +9,7 @@ using Spa.Pages.Customers;
 
 namespace Spa.Tests;
 
-/// <summary>The customers list, creation and import pages (J4, J5, J6).</summary>
+/// <summary>The customers list, creation and import pages.</summary>
 public class CustomersTests : PortalTestContext
 {
     public const string InstanceId = "a048ab4f-f57a-4376-a1b1-fd63b1cb757b";

@@ -15,7 +15,7 @@ using Spa.Pages.Customers.Partials.Subscriptions;
 
 namespace Spa.Tests;
 
-/// <summary>A customer's subscriptions and orders (J11-J16), through the parts the customer page opens.</summary>
+/// <summary>A customer's subscriptions and orders, through the parts the customer page opens.</summary>
 public class SubscriptionsTests : PortalTestContext
 {
     private static readonly Guid CustomerId = Guid.NewGuid(), InstanceId = Guid.NewGuid(), SubscriptionId = Guid.NewGuid(), OfferId = Guid.NewGuid(),
