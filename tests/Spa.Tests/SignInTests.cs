@@ -12,11 +12,11 @@ namespace Spa.Tests;
 
 public class SignInTests : PortalTestContext
 {
-    private static readonly Guid ResellerId = Guid.NewGuid();
+    private static readonly Guid ContextId = Guid.NewGuid();
 
     private void AnswerClaimsToken(string role) =>
         Http.Answer(HttpMethod.Get, "/v1/Users/ClaimsToken",
-            new { claimsToken = ClaimsToken(role, ResellerId, null, "Customer.View", "Reseller.View") });
+            new { claimsToken = ClaimsToken(role, ContextId, null, "Customer.View", "Reseller.View") });
 
     [Fact]
     public async Task SignedInUserGetsTheClaimsTokensRoleAndPermissions()
@@ -36,7 +36,7 @@ public class SignInTests : PortalTestContext
         JSInterop.VerifyInvoke("localStorage.setItem");
 
         var claimsTokenService = Services.GetRequiredService<IClaimsTokenService>();
-        Assert.Equal(ResellerId, await claimsTokenService.GetUserContextId());
+        Assert.Equal(ContextId, await claimsTokenService.GetUserContextId());
         Assert.Null(await claimsTokenService.GetUserContextResellerId());
     }
 
@@ -44,7 +44,7 @@ public class SignInTests : PortalTestContext
     public async Task StoredClaimsTokenIsUsedWithoutAskingTheApi()
     {
         JSInterop.Setup<string>("localStorage.getItem", "claimsToken")
-            .SetResult(ClaimsToken("CSP", ResellerId, null, "User.View"));
+            .SetResult(ClaimsToken("CSP", ContextId, null, "User.View"));
         var claimsTokenService = Services.GetRequiredService<IClaimsTokenService>();
 
         Assert.Equal("csp", await claimsTokenService.GetUserRole());
@@ -71,7 +71,7 @@ public class SignInTests : PortalTestContext
     public async Task ClaimsTokenPolicyNeedsASignedInUserWithAClaimsToken(bool signedIn, HttpStatusCode claimsTokenStatus, bool succeeds)
     {
         Http.Answer(HttpMethod.Get, "/v1/Users/ClaimsToken",
-            new { claimsToken = ClaimsToken("CSP", ResellerId, null) }, claimsTokenStatus);
+            new { claimsToken = ClaimsToken("CSP", ContextId, null) }, claimsTokenStatus);
         var user = new ClaimsPrincipal(signedIn ? new ClaimsIdentity([new Claim("name", "Dana")], "msal") : new ClaimsIdentity());
         var requirement = new ClaimsTokenRequirement();
         var context = new AuthorizationHandlerContext([requirement], user, null);

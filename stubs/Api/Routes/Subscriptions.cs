@@ -9,7 +9,7 @@ namespace Api.Routes;
 
 public static class Subscriptions
 {
-    private const string One = "/Customers/{customerId}/Subscriptions/{id:guid}";
+    private const string SubscriptionRoute = "/Customers/{customerId}/Subscriptions/{id:guid}";
 
     public static void MapSubscriptions(this RouteGroupBuilder secured)
     {
@@ -35,10 +35,10 @@ public static class Subscriptions
         secured.MapGet("/Customers/{customerId}/Subscriptions/base-product", (string customerId, HttpRequest request, Store store) =>
             BaseProduct(store, request, customerId) is { } parent ? Results.Json(ListItem(store, parent, store.Find("customers", customerId))) : Results.NoContent());
 
-        secured.MapGet(One, (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapGet(SubscriptionRoute, (string customerId, string id, HttpRequest request, Store store) =>
             Find(store, request, customerId, id) is { } s ? Results.Json(View(store, s)) : NotFound(request, "subscription"));
 
-        secured.MapPatch(One, (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
+        secured.MapPatch(SubscriptionRoute, (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
             Change(store, request, customerId, id, "Update subscription", true, s =>
             {
                 var offer = OfferOf(store, s);
@@ -61,22 +61,22 @@ public static class Subscriptions
                 };
             }));
 
-        secured.MapDelete(One, (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapDelete(SubscriptionRoute, (string customerId, string id, HttpRequest request, Store store) =>
             Change(store, request, customerId, id, "Cancel subscription", true, s =>
                 Status(s) == "Deleted" ? "The subscription is already cancelled."
                 : Date(Str(s, "cancellationAllowedUntil")) < DateTime.UtcNow
                     ? $"The subscription could only be cancelled until {Str(s, "cancellationAllowedUntil")}."
                     : new JsonObject { ["status"] = "Deleted", ["autoRenew"] = false }));
 
-        secured.MapPost(One + "/suspend", (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapPost(SubscriptionRoute + "/suspend", (string customerId, string id, HttpRequest request, Store store) =>
             Change(store, request, customerId, id, "Suspend subscription", false, s =>
                 Status(s) != "Active" ? "Only an active subscription can be suspended." : new JsonObject { ["status"] = "Suspended" }));
 
-        secured.MapPost(One + "/reactivate", (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapPost(SubscriptionRoute + "/reactivate", (string customerId, string id, HttpRequest request, Store store) =>
             Change(store, request, customerId, id, "Reactivate subscription", false, s =>
                 Status(s) != "Suspended" ? "Only a suspended subscription can be reactivated." : new JsonObject { ["status"] = "Active" }));
 
-        secured.MapPut(One + "/sync", (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapPut(SubscriptionRoute + "/sync", (string customerId, string id, HttpRequest request, Store store) =>
             Change(store, request, customerId, id, "Sync subscription", false, s =>
             {
                 var changes = (Store.Prop(s, "providerValues") as JsonObject)?.DeepClone().AsObject() ?? new JsonObject();
@@ -84,11 +84,11 @@ public static class Subscriptions
                 return changes;
             }));
 
-        secured.MapPost(One + "/owner-access", (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapPost(SubscriptionRoute + "/owner-access", (string customerId, string id, HttpRequest request, Store store) =>
             Change(store, request, customerId, id, "Grant owner access", false, s =>
                 OfferType(store, OfferOf(store, s)) != "AzurePlan" ? "Owner access is granted on Azure plans only." : new JsonObject { ["ownerAccessGranted"] = true }));
 
-        secured.MapPatch(One + "/associated-reseller", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
+        secured.MapPatch(SubscriptionRoute + "/associated-reseller", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
         {
             if (Settings.Denied(store, request, "Subscription.Manage", "CSP") is { } denied) return denied;
             var resellerId = Str(body, "resellerId");
@@ -97,13 +97,13 @@ public static class Subscriptions
                 _ => new JsonObject { ["resellerId"] = resellerId }, _ => Results.Json(true));
         });
 
-        secured.MapPatch(One + "/internal-id", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
+        secured.MapPatch(SubscriptionRoute + "/internal-id", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
             Label(store, request, customerId, id, "internalId", Str(body, "internalId"), "Update subscription internal id"));
 
-        secured.MapPatch(One + "/po-number", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
+        secured.MapPatch(SubscriptionRoute + "/po-number", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
             Label(store, request, customerId, id, "poNumber", Str(body, "poNumber"), "Update subscription PO number"));
 
-        secured.MapPatch(One + "/price-margin", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
+        secured.MapPatch(SubscriptionRoute + "/price-margin", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
         {
             if (Settings.Denied(store, request, "Subscription.Manage") is { } denied) return denied;
             var margin = Store.Prop(body, "margin") as JsonObject;
@@ -112,7 +112,7 @@ public static class Subscriptions
                 _ => new JsonObject { ["margin"] = margin?.DeepClone() });
         });
 
-        secured.MapGet(One + "/revenue-price", (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapGet(SubscriptionRoute + "/revenue-price", (string customerId, string id, HttpRequest request, Store store) =>
         {
             if (Find(store, request, customerId, id) is not { } s) return NotFound(request, "subscription");
             var margin = QueryMargin(request) ?? Store.Prop(s, "margin") as JsonObject;
@@ -122,7 +122,7 @@ public static class Subscriptions
             return Results.Json(Price(price, offer));
         });
 
-        secured.MapGet(One + "/audit-logs", (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapGet(SubscriptionRoute + "/audit-logs", (string customerId, string id, HttpRequest request, Store store) =>
         {
             if (Find(store, request, customerId, id) is null) return NotFound(request, "subscription");
             var logs = store.List("auditLogs")
@@ -135,12 +135,12 @@ public static class Subscriptions
         secured.MapGet("/Subscriptions/{id:guid}/conflicts", (string id, HttpRequest request, Store store) =>
             Conflicts(store, Find(store, request, null, id)) is { } conflicts ? Results.Json(conflicts) : Results.NoContent());
 
-        secured.MapGet(One + "/eligible-transitions", (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapGet(SubscriptionRoute + "/eligible-transitions", (string customerId, string id, HttpRequest request, Store store) =>
             Find(store, request, customerId, id) is { } s
                 ? Results.Json(new JsonArray(Upgrades(store, s).Select(o => (JsonNode)Transition(store, o, Term(store, o), s)).ToArray()))
                 : NotFound(request, "subscription"));
 
-        secured.MapGet(One + "/eligible-subscriptions", (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapGet(SubscriptionRoute + "/eligible-subscriptions", (string customerId, string id, HttpRequest request, Store store) =>
         {
             if (Find(store, request, customerId, id) is null) return NotFound(request, "subscription");
             var customer = store.Find("customers", customerId);
@@ -149,7 +149,7 @@ public static class Subscriptions
                 .Select(d => (JsonNode)ListItem(store, d, customer)).ToArray()));
         });
 
-        secured.MapPost(One + "/upgrade", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
+        secured.MapPost(SubscriptionRoute + "/upgrade", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
             Change(store, request, customerId, id, "Upgrade subscription", true, s =>
             {
                 var target = Upgrades(store, s).FirstOrDefault(o => Is(o, "id", Str(body, "offerId")));
@@ -178,12 +178,12 @@ public static class Subscriptions
                 };
             }));
 
-        secured.MapGet(One + "/Migrate/eligible-offers", (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapGet(SubscriptionRoute + "/Migrate/eligible-offers", (string customerId, string id, HttpRequest request, Store store) =>
             Find(store, request, customerId, id) is { } s
                 ? Results.Json(new JsonArray(Migrations(store, s).Select(m => (JsonNode)m).ToArray()))
                 : NotFound(request, "subscription"));
 
-        secured.MapPost(One + "/Migrate", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
+        secured.MapPost(SubscriptionRoute + "/Migrate", (string customerId, string id, JsonObject body, HttpRequest request, Store store) =>
             Change(store, request, customerId, id, "Migrate subscription", true, s =>
             {
                 if (Status(s) != "Active") return "Only an active subscription can be migrated.";
@@ -194,7 +194,7 @@ public static class Subscriptions
                 return new JsonObject { ["status"] = "Deleted", ["autoRenew"] = false };
             }));
 
-        secured.MapGet(One + "/ConnectionSubscription", (string customerId, string id, HttpRequest request, Store store) =>
+        secured.MapGet(SubscriptionRoute + "/ConnectionSubscription", (string customerId, string id, HttpRequest request, Store store) =>
         {
             if (Find(store, request, customerId, id) is null) return NotFound(request, "subscription");
             var mapping = store.List("connectionSubscriptions").FirstOrDefault(m => Is(m, "subscriptionId", id)
