@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using BaseRazorClassLibrary.Exceptions;
 using BaseRazorClassLibrary.ViewModels;
 
@@ -19,17 +18,6 @@ public static class HttpClientRequestHelper
             return response;
         }
 
-        ErrorResponseViewModel errorResponse = null;
-        try
-        {
-            errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>(cancellationToken);
-        }
-        catch (Exception exception) when (exception is not OperationCanceledException)
-        {
-            // The body is not an error response: keep the status only.
-        }
-
-        errorResponse ??= new ErrorResponseViewModel { Description = response.ReasonPhrase };
-        throw new ApiErrorException(errorResponse);
+        throw new ApiErrorException(await ErrorResponseViewModel.ReadFromAsync(response, cancellationToken));
     }
 }

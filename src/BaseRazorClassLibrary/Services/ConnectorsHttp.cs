@@ -22,16 +22,7 @@ internal static class ConnectorsHttp
         }
         if (!response.IsSuccessStatusCode)
         {
-            ErrorResponseViewModel error = null;
-            try
-            {
-                error = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>(cancellationToken);
-            }
-            catch (Exception exception) when (exception is not OperationCanceledException)
-            {
-                // The body is not an error response: keep the status only.
-            }
-            throw new ApiErrorException(error ?? new ErrorResponseViewModel { Description = response.ReasonPhrase });
+            throw new ApiErrorException(await ErrorResponseViewModel.ReadFromAsync(response, cancellationToken));
         }
         return await response.Content.ReadFromJsonAsync<T>(cancellationToken);
     }

@@ -1,3 +1,5 @@
+using System.Net.Http.Json;
+
 namespace BaseRazorClassLibrary.ViewModels;
 
 /// <summary>
@@ -15,4 +17,21 @@ public class ErrorResponseViewModel
     /// The kind of error the API reports, e.g. "EntityNotFoundException".
     /// </summary>
     public string Type { get; set; }
+
+    /// <summary>
+    /// Reads the error an unsuccessful response holds; when its body is empty or holds none, an error with the status's reason.
+    /// </summary>
+    public static async Task<ErrorResponseViewModel> ReadFromAsync(HttpResponseMessage response, CancellationToken cancellationToken = default)
+    {
+        ErrorResponseViewModel errorResponse = null;
+        try
+        {
+            errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>(cancellationToken);
+        }
+        catch (Exception exception) when (exception is not OperationCanceledException)
+        {
+            // The body is not an error response: keep the status only.
+        }
+        return errorResponse ?? new ErrorResponseViewModel { Description = response.ReasonPhrase };
+    }
 }

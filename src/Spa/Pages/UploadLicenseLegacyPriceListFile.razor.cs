@@ -285,7 +285,7 @@ namespace Spa.Pages
             }
             else
             {
-                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                 errorResponse.LocalizedDescription = localizer["ErrorUploadingPriceListFile"];
             }
 

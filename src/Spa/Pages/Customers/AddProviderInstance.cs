@@ -447,7 +447,7 @@ namespace Spa.Pages.Customers
                 }
                 else
                 {
-                    var errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    var errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                     modalErrorMessage = errorResponse!.Description;
                     modalCorrelationId = errorResponse?.CorrelationId;
                     showModalErrorMessage = true;

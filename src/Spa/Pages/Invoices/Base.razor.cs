@@ -483,7 +483,7 @@ public class Base : ComponentWithCancellationToken
         else
         {
             //Handle reading validation errors
-            errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+            errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
             errorResponse.LocalizedDescription = localizer["ErrorGeneratingInvoiceLineItemsFile"];
             showErrorMessage = true;
         }

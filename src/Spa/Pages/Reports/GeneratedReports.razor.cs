@@ -314,7 +314,7 @@ namespace Spa.Pages.Reports
             }
             else
             {
-                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                 errorResponse.LocalizedDescription = localizer!["ErrorDownloadingReportFile"];
                 showErrorMessage = true;
             }

@@ -339,7 +339,7 @@ public class AddProviderInstance : ComponentWithCancellationToken
             }
             else
             {
-                var apiResponse = await providerInstanceResult.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                var apiResponse = await ErrorResponseViewModel.ReadFromAsync(providerInstanceResult);
                 this.modalErrorMessage = apiResponse.Description;
                 this.modalCorrelationId = apiResponse?.CorrelationId;
                 showModalErrorMessage = true;

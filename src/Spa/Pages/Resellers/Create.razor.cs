@@ -250,7 +250,7 @@ namespace Spa.Pages.Resellers
                     }
                     else
                     {
-                        errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                        errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                         showErrorMessage = true;
                     }
                 }

@@ -154,7 +154,7 @@ public class Account : ComponentWithCancellationToken
             }
             else
             {
-                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                 errorResponse.LocalizedDescription = localizer["ErrorEditingInternalIdentifier"];
                 showErrorMessage = true;
             }
@@ -193,7 +193,7 @@ public class Account : ComponentWithCancellationToken
             }
             else
             {
-                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                 errorResponse.LocalizedDescription = localizer["ErrorRequestingSyncCustomerInfo"];
                 showErrorMessage = true;
             }

@@ -533,7 +533,7 @@ namespace Spa.Pages.Customers.Partials
 
         private async Task SetParentErrorMessage(HttpResponseMessage response)
         {
-            ParentPage.errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+            ParentPage.errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
 
             ParentPage.errorResponse.LocalizedDescription = localizer["ErrorEditingAccountInfo"];
             ParentPage.showErrorMessage = true;

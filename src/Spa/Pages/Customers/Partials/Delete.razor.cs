@@ -50,7 +50,7 @@ public class Delete : ComponentWithCancellationToken
         }
         else
         {
-            errorResponse = await results.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+            errorResponse = await ErrorResponseViewModel.ReadFromAsync(results);
             showErrorMessage = true;
         }
 

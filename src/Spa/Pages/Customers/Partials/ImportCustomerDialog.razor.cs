@@ -391,7 +391,7 @@ public class ImportCustomerDialog : ComponentWithCancellationToken
             }
             else
             {
-                ErrorResponseViewModel? errorResponse = await result.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                ErrorResponseViewModel? errorResponse = await ErrorResponseViewModel.ReadFromAsync(result);
                 this.errorResponse = errorResponse!;
                 this.errorResponse.LocalizedDescription = localizer["ErrorImportingCustomer"];
             }

@@ -109,7 +109,7 @@ public partial class PriceMargins : ComponentWithCancellationToken
                 }
                 else
                 {
-                    errorResponse = await result.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    errorResponse = await ErrorResponseViewModel.ReadFromAsync(result);
                     showErrorMessage = true;
                 }
             }

@@ -113,7 +113,7 @@ namespace Spa.Pages.Customers.Partials
                 }
                 else
                 {
-                    ParentPage.errorResponse = await res.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    ParentPage.errorResponse = await ErrorResponseViewModel.ReadFromAsync(res);
                     ParentPage.errorResponse.LocalizedDescription = localizer["ErrorRetryingCustomerCreationOnProvider"];
                     ParentPage.showErrorMessage = true;
                 }

@@ -486,7 +486,7 @@ namespace Spa.Pages.Resellers.Partials
                 }
                 else
                 {
-                    errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                     errorResponse.LocalizedDescription = localizer["ErrorEditingInternalIdentifier"];
                     showErrorMessage = true;
                 }

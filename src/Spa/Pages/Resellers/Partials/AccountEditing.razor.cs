@@ -111,7 +111,7 @@ namespace Spa.Pages.Resellers.Partials
                     {
                         DiscardChanges();
 
-                        ParentPage.errorResponse = await editAccountResult.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                        ParentPage.errorResponse = await ErrorResponseViewModel.ReadFromAsync(editAccountResult);
                         ParentPage.errorResponse.LocalizedDescription = localizer["ErrorEditingAccountInfo"];
                         ParentPage.showErrorMessage = true;
                     }

@@ -538,7 +538,7 @@ public class PriceMargins : ComponentWithCancellationToken
                 }
                 else
                 {
-                    errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                     showErrorMessage = true;
                 }
             }

@@ -209,7 +209,7 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
             }
             else
             {
-                errorResponse = await res.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = await ErrorResponseViewModel.ReadFromAsync(res);
                 showErrorMessage = true;
             }
             isLoading = false;

@@ -423,7 +423,7 @@ public class Create : ComponentWithCancellationToken
                 }
                 else
                 {
-                    ErrorResponseViewModel? errorResponse = await httpResponseMessage.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    ErrorResponseViewModel? errorResponse = await ErrorResponseViewModel.ReadFromAsync(httpResponseMessage);
                     this.errorResponse = errorResponse!;
 
                     showErrorMessage = true;

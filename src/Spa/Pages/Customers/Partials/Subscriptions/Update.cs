@@ -422,7 +422,7 @@ public class Update : ComponentWithCancellationToken
             }
             else
             {
-                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                 showErrorMessage = true;
             }
         }

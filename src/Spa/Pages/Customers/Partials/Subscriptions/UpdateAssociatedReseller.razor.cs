@@ -294,7 +294,7 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
                     {
                         Subscription.ResellerId = initialResellerId;
 
-                        errorResponse = await updateSubscriptionAssociatedReseller.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                        errorResponse = await ErrorResponseViewModel.ReadFromAsync(updateSubscriptionAssociatedReseller);
                         errorResponse.LocalizedDescription = localizer["ErrorUpdatingAssociatedReseller"];
 
                         showErrorMessage = true;

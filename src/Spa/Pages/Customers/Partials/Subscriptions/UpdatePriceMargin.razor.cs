@@ -271,7 +271,7 @@ public class UpdatePriceMargin : ComponentWithCancellationToken
             }
             else
             {
-                errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                 errorResponse!.LocalizedDescription = localizer["ErrorUpdatingPriceMargin"];
                 showErrorMessage = true;
             }

@@ -230,7 +230,7 @@ public class Upgrade : ComponentWithCancellationToken
                 }
                 else
                 {
-                    errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                     this.showErrorMessage = true;
                 }
             }

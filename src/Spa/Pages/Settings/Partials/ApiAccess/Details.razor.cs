@@ -608,7 +608,7 @@ public class Details : ComponentWithCancellationToken
             else
             {
                 showErrorMessage = true;
-                errorResponse = await request.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = await ErrorResponseViewModel.ReadFromAsync(request);
                 errorResponse.LocalizedDescription = localizer["ErrorDisablingApiAccess"];
             }
         }
@@ -643,7 +643,7 @@ public class Details : ComponentWithCancellationToken
             else
             {
                 showErrorMessage = true;
-                errorResponse = await request.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = await ErrorResponseViewModel.ReadFromAsync(request);
                 errorResponse.LocalizedDescription = localizer["ErrorGeneratingNewSecret"];
             }
         }
@@ -677,7 +677,7 @@ public class Details : ComponentWithCancellationToken
             else
             {
                 showErrorMessage = true;
-                errorResponse = await request.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                errorResponse = await ErrorResponseViewModel.ReadFromAsync(request);
                 errorResponse.LocalizedDescription = localizer["ErrorUpdatingApiAccess"];
             }
         }
