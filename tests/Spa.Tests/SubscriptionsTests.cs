@@ -1,4 +1,5 @@
 using System.Net;
+using AngleSharp.Dom;
 using System.Text.Json;
 using BaseRazorClassLibrary.Enumerations;
 using BaseRazorClassLibrary.Models;
@@ -316,22 +317,25 @@ public class SubscriptionsTests : PortalTestContext
     }
 
     [Theory]
-    [InlineData(typeof(UpdatePONumber), "/po-number", "poNumber", "ErrorEditingPONumber")]
-    [InlineData(typeof(UpdateInternalId), "/internal-id", "internalId", "ErrorEditingInternalIdentifier")]
-    public void ALabelTheApiRefusesShowsTheErrorAndKeepsTheOldValue(Type component, string path, string field, string error)
+    [InlineData("PONumber", "/po-number", "poNumber", "ErrorEditingPONumber", true)]
+    [InlineData("InternalId", "/internal-id", "internalId", "ErrorEditingInternalIdentifier", false)]
+    public void ALabelTheApiRefusesShowsTheErrorAndKeepsTheOldValue(string label, string path, string field, string error, bool errorBody)
     {
-        SignInAs("Reseller");
-        Http.Answer(HttpMethod.Patch, Subscription + path, new { CorrelationId = "c-9", Description = "Too long." }, HttpStatusCode.BadRequest);
-        var label = Render(b => { b.OpenComponent(0, component); b.AddAttribute(1, "Subscription", Sub()); b.CloseComponent(); });
+        var manage = RenderManage();
+        if (errorBody) Http.Answer(HttpMethod.Patch, Subscription + path, new { CorrelationId = "c-9", Description = "Too long." }, HttpStatusCode.BadRequest);
+        else Http.Answer(HttpMethod.Patch, Subscription + path, _ => new HttpResponseMessage(HttpStatusCode.BadGateway));
+        IElement Box() => manage.FindAll(".flex-stack").Single(d => d.QuerySelector(".text-gray-800")?.TextContent == L(label));
 
-        label.Find("a.btn-icon").Click();
-        label.Find("input").Change("PO<1>");
-        label.Find("form").Submit();
+        Box().QuerySelector("a.btn-icon").Click();
+        Box().QuerySelector("input").Change("PO<1>");
+        // As in the browser, Manage renders again while the label waits for the answer.
+        Http.Latency = TimeSpan.FromMilliseconds(20);
+        Box().QuerySelector("form").Submit();
 
-        label.WaitForAssertion(() => Assert.Contains(L(error), label.Markup));
+        manage.WaitForAssertion(() => Assert.Contains(L(error), manage.Markup));
         Assert.Equal(["PO<1>"], Values(Sent(Subscription + path), field));
-        Assert.Contains("c-9", label.Markup);
-        Assert.Equal("-", label.Find(".text-muted").TextContent);
+        Assert.Equal(errorBody, manage.Markup.Contains("c-9"));
+        Assert.Equal("-", Box().QuerySelector(".text-muted").TextContent);
     }
 
     private IRenderedComponent<Summary> RenderSummary(SubscriptionViewModel subscription)

@@ -60,7 +60,11 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
 
         protected override void OnParametersSet()
         {
-            initialInternalId = Subscription.InternalId;
+            // While the form is open, the value to put back is the one it opened with.
+            if (!showInternalIdForm)
+            {
+                initialInternalId = Subscription.InternalId;
+            }
             editContext = new EditContext(Subscription);
         }
 
@@ -88,7 +92,7 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
                 {
                     Subscription.InternalId = initialInternalId;
 
-                    errorResponse = await request.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    errorResponse = await ErrorResponseViewModel.ReadFromAsync(request);
                     errorResponse.LocalizedDescription = localizer["ErrorEditingInternalIdentifier"];
                     showErrorMessage = true;
                 }

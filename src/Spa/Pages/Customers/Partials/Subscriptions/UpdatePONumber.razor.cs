@@ -70,7 +70,11 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
 
         protected override async void OnParametersSet()
         {
-            initialPONumber = Subscription.PONumber;
+            // While the form is open, the value to put back is the one it opened with.
+            if (!showPONumberForm)
+            {
+                initialPONumber = Subscription.PONumber;
+            }
             editContext = new EditContext(Subscription);
         }
 
@@ -98,7 +102,7 @@ namespace Spa.Pages.Customers.Partials.Subscriptions
                 {
                     Subscription.PONumber = initialPONumber;
 
-                    errorResponse = await request.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    errorResponse = await ErrorResponseViewModel.ReadFromAsync(request);
                     errorResponse.LocalizedDescription = localizer["ErrorEditingPONumber"];
                     showErrorMessage = true;
                 }
