@@ -101,6 +101,32 @@ public class OffersTests : PortalTestContext
     }
 
     [Fact]
+    public void PriceListReportOnAResellersOffersAsksForTheResellersInstance()
+    {
+        const string ResellerId = "bf00f9c8-d8f1-4c3b-9963-14c817f4b2c9", SpainId = "5e0c1d2b-3a4f-4e5d-8c7b-6a5f4e3d2c1b";
+        var spain = new
+        {
+            id = SpainId, alias = "Partner Center ES", instanceProviderId = "tenant-es", providerData = "{\"BillingCurrency\":\"EUR\",\"Country\":\"ES\"}",
+            offerTypes = new[] { "License" }, supportedCountries = new[] { "ES" }, provider = new { id = "0c6bb1ba-6e3e-4a56-9b44-4b7f4b8a1d01", name = "Microsoft" }
+        };
+        SignIn("CSP", "Offer.View", "Reporting.View");
+        AnswerInstances(Microsoft, spain);
+        Http.Answer(HttpMethod.Get, $"/v1/Resellers/{ResellerId}", new { id = ResellerId, providerResellers = new[] { new { providerInstanceId = SpainId, status = "Success" } } });
+        Http.Answer(HttpMethod.Get, $"/v1/Providers/Instances/{SpainId}", spain);
+        Http.Answer(HttpMethod.Get, "/v1/Offers", Page());
+        Http.Answer(HttpMethod.Post, "/v1/Offers/price-list-report", new { }, HttpStatusCode.Accepted);
+        var list = Render<List>(p => p.Add(x => x.ResellerId, ResellerId));
+        list.WaitForAssertion(() => Assert.NotNull(Http.To("/v1/Offers").FirstOrDefault().Request));
+
+        list.Find(".card-toolbar button.btn-light-primary").Click();
+        list.Find("form").Submit();
+
+        list.WaitForAssertion(() => Assert.Contains(Text("GeneratePriceListReportSuccessThroughCustomerOrResellerContext"), list.Markup));
+        var sent = JsonDocument.Parse(Http.To("/v1/Offers/price-list-report").Single().Body).RootElement;
+        Assert.Equal([SpainId, "ES", ResellerId], new[] { "providerInstanceId", "market", "resellerId" }.Select(p => sent.GetProperty(p).GetString()));
+    }
+
+    [Fact]
     public void PriceListReportWithoutAMicrosoftInstanceSaysSo()
     {
         SignIn("CSP", "Offer.View", "Reporting.View");

@@ -30,6 +30,9 @@ namespace Spa.Pages.Offers
         [Inject] private IOffersService offersService { get; set; }
         [Inject] private IStringLocalizer<Resources> localizer { get; set; }
 
+        [Parameter] public Guid? ResellerId { get; set; }
+        [Parameter] public Guid? CustomerId { get; set; }
+
         private EditContext editContext;
         private PriceListReportFileViewModel generateReportFile = new();
         
@@ -296,6 +299,8 @@ namespace Spa.Pages.Offers
         protected override async Task OnInitializedAsync()
         {
             isInitializing = true;
+            generateReportFile.ResellerId = ResellerId;
+            generateReportFile.CustomerId = CustomerId;
 
             var permissions = await claimsTokenService.GetPermissions();
             if (!permissions.Contains("Offer.View") || !permissions.Contains("Reporting.View"))
@@ -335,7 +340,7 @@ namespace Spa.Pages.Offers
 
             if ((generateReportFile != null && generateReportFile.CustomerId.HasValue) || (userRole != null && userRole.Equals(UserRole.Customer)))
             {
-                providerInstances = await FilterCustomerProviderInstancesAsync(providerInstances, contextId);
+                providerInstances = await FilterCustomerProviderInstancesAsync(providerInstances, generateReportFile.CustomerId ?? contextId);
             }
             
             if (providerInstances != null && providerInstances.Count > 0)
@@ -389,7 +394,7 @@ namespace Spa.Pages.Offers
                 else
                 {
                     showErrorMessage = true;
-                    errorResponse = await response.Content.ReadFromJsonAsync<ErrorResponseViewModel>();
+                    errorResponse = await ErrorResponseViewModel.ReadFromAsync(response);
                     errorResponse!.LocalizedDescription = localizer["ErrorGeneratingPriceListReportFile"];
                 }
 
