@@ -1,6 +1,6 @@
 using System.Net;
-using AngleSharp.Dom;
 using System.Text.Json;
+using AngleSharp.Dom;
 using BaseRazorClassLibrary.Enumerations;
 using BaseRazorClassLibrary.Models;
 using BaseRazorClassLibrary.Shared.ResourceFiles;

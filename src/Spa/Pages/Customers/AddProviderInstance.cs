@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using BaseRazorClassLibrary.Models;
 using Spa.Services;
-using System.Net.Http.Json;
 using BaseRazorClassLibrary.ViewModels.Resellers;
 using BaseRazorClassLibrary.Services;
 using Spa.ViewModels.Providers;

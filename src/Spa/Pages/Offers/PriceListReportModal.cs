@@ -1,5 +1,4 @@
 using System.Linq.Expressions;
-using System.Net.Http.Json;
 using BaseRazorClassLibrary.Enumerations;
 using BaseRazorClassLibrary.Enums;
 using BaseRazorClassLibrary.Models;

@@ -12,7 +12,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using System.Diagnostics.CodeAnalysis;
-using System.Net.Http.Json;
 using BaseRazorClassLibrary.Interfaces;
 using Generic.RazorClassLibrary.Partials.Resellers;
 using Spa.ViewModels.Providers;

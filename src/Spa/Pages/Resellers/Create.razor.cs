@@ -18,7 +18,6 @@ using Microsoft.Extensions.Localization;
 using Microsoft.RazorClassLibrary.Partials.Resellers;
 using Generic.RazorClassLibrary.Partials.Resellers;
 using System.Linq.Expressions;
-using System.Net.Http.Json;
 using BaseRazorClassLibrary.Shared;
 using BaseRazorClassLibrary.Shared.Layouts;
 using BaseRazorClassLibrary.Shared.ResourceFiles;

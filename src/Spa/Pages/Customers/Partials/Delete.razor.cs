@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Spa.Services;
 using System.Net;
-using System.Net.Http.Json;
 namespace Spa.Pages.Customers.Partials;
 
 [Layout(typeof(PrivateLayout))]

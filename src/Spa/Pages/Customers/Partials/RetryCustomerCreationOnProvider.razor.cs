@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using System.Threading.Tasks;
 using BaseRazorClassLibrary.Enumerations;
 using BaseRazorClassLibrary.Enums;

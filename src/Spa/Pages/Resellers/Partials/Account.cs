@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Net.Http.Json;
 using System.Threading.Tasks;
 using BaseRazorClassLibrary.Enumerations;
 using BaseRazorClassLibrary.Models;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Linq.Expressions;
-using System.Net.Http.Json;
 using System.Threading.Tasks;
 using BaseRazorClassLibrary.Enums;
 using BaseRazorClassLibrary.Models;

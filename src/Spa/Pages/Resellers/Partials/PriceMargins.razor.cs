@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
 using BaseRazorClassLibrary.Enums;

@@ -14,7 +14,6 @@ using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using Spa.Services;
 using System.Linq.Expressions;
-using System.Net.Http.Json;
 
 namespace Spa.Pages.Customers.Partials.Subscriptions
 {

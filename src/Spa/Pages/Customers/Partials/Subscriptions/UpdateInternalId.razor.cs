@@ -9,7 +9,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
-using System.Net.Http.Json;
 using System.Security.Claims;
 
 namespace Spa.Pages.Customers.Partials.Subscriptions
